@@ -1,0 +1,6 @@
+namespace POS.Shared.Dtos;
+
+public class PrintJobPurgeResultDto
+{
+    public int Deleted { get; set; }
+}
