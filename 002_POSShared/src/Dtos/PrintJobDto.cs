@@ -30,3 +30,21 @@ public class PrintJobResultDto
     public DateTime QueuedAt { get; set; }
     public PrintRouteDto Route { get; set; } = null!;
 }
+
+public class PrintJobDto
+{
+    public int Id { get; set; }
+    public int? OutletId { get; set; }
+    public int? PrintRouteId { get; set; }
+    public string PrintType { get; set; } = "Receipt";
+    public string Title { get; set; } = string.Empty;
+    public string HtmlContent { get; set; } = string.Empty;
+    public string TextContent { get; set; } = string.Empty;
+    public string ReferenceNumber { get; set; } = string.Empty;
+    public string TableCode { get; set; } = string.Empty;
+    public string Token { get; set; } = string.Empty;
+    public string TargetPrinterName { get; set; } = string.Empty;
+    public int Copies { get; set; } = 1;
+    public string Status { get; set; } = "Pending";
+    public DateTime QueuedAt { get; set; }
+}
