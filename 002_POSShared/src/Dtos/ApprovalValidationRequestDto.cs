@@ -9,3 +9,10 @@ public class ApprovalValidationRequestDto
     public string TableCode { get; set; } = string.Empty;
     public string Reason { get; set; } = string.Empty;
 }
+
+public class ApprovalValidationResultDto
+{
+    public bool IsApproved { get; set; }
+    public string Message { get; set; } = string.Empty;
+    public string ApprovedByName { get; set; } = string.Empty;
+}

@@ -90,3 +90,31 @@ public class ClientTenantDto
     public DateTime? LatestApprovalAt { get; set; }
     public DateTime CreatedAt { get; set; }
 }
+
+public class ClientTenantUpsertDto
+{
+    public int Id { get; set; }
+    public string Code { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string ContactName { get; set; } = string.Empty;
+    public string ContactPhone { get; set; } = string.Empty;
+    public string ContactEmail { get; set; } = string.Empty;
+    public string Country { get; set; } = "India";
+    public string City { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+    public bool IsGstRegistered { get; set; } = true;
+    public string Gstin { get; set; } = string.Empty;
+    public string LegalName { get; set; } = string.Empty;
+    public bool RequireHsnForGstBilling { get; set; }
+    public string BusinessProfileCode { get; set; } = "GENERAL_RETAIL";
+    public bool IsActive { get; set; }
+}
+
+public class ClientTaxProfileDto
+{
+    public string ClientName { get; set; } = string.Empty;
+    public string LegalName { get; set; } = string.Empty;
+    public string Gstin { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+    public bool IsGstRegistered { get; set; } = true;
+}

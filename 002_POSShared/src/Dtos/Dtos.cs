@@ -13,6 +13,35 @@ namespace POS.Shared.Dtos
         public List<StockMovementDto> RecentMovements { get; set; } = new();
     }
 
+    public class InventoryProductDto
+    {
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
+        public string CategoryName { get; set; } = string.Empty;
+        public string HsnCode { get; set; } = string.Empty;
+        public decimal TaxRate { get; set; }
+        public string GstType { get; set; } = string.Empty;
+        public bool TrackStock { get; set; }
+        public int Quantity { get; set; }
+        public int ReorderLevel { get; set; }
+        public bool IsActive { get; set; }
+    }
+
+    public class StockMovementDto
+    {
+        public int Id { get; set; }
+        public int OutletId { get; set; }
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
+        public StockMovementType MovementType { get; set; }
+        public ReferenceType ReferenceType { get; set; }
+        public int Quantity { get; set; }
+        public string Reason { get; set; } = string.Empty;
+        public DateTime CreatedAt { get; set; }
+    }
+
     public class InventoryAdjustmentDto
     {
         [Range(1, int.MaxValue)]
@@ -43,6 +72,37 @@ namespace POS.Shared.Dtos
         public bool IsActive { get; set; }
     }
 
+    public class InventoryTaxMappingDto
+    {
+        public int ProductId { get; set; }
+        public string HsnCode { get; set; } = string.Empty;
+        public decimal TaxRate { get; set; }
+        public decimal CessRate { get; set; }
+        public string GstType { get; set; } = string.Empty;
+    }
+
+    public class InventoryAuditLogDto
+    {
+        public int Id { get; set; }
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
+        public string Action { get; set; } = string.Empty;
+        public string Details { get; set; } = string.Empty;
+        public string ChangedByName { get; set; } = string.Empty;
+        public DateTime CreatedAt { get; set; }
+    }
+
+    public class StockLedgerFilterDto
+    {
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public int? OutletId { get; set; }
+        public DateTime? FromDate { get; set; }
+        public DateTime? ToDate { get; set; }
+        public int Take { get; set; }
+    }
+
     public class StockLedgerLineDto : StockMovementDto
     {
         public int InQuantity { get; set; }
@@ -59,6 +119,30 @@ namespace POS.Shared.Dtos
         public decimal TotalPotentialMargin { get; set; }
         public List<InventoryValuationRowDto> Rows { get; set; } = new();
         public List<InventoryValuationCategoryDto> Categories { get; set; } = new();
+    }
+
+    public class InventoryValuationRowDto
+    {
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
+        public string CategoryName { get; set; } = string.Empty;
+        public int Quantity { get; set; }
+        public decimal PurchasePrice { get; set; }
+        public decimal SellingPrice { get; set; }
+        public decimal CostValue { get; set; }
+        public decimal RetailValue { get; set; }
+        public decimal PotentialMargin { get; set; }
+    }
+
+    public class InventoryValuationCategoryDto
+    {
+        public string CategoryName { get; set; } = string.Empty;
+        public int ItemCount { get; set; }
+        public int Quantity { get; set; }
+        public decimal CostValue { get; set; }
+        public decimal RetailValue { get; set; }
+        public decimal PotentialMargin { get; set; }
     }
 
     public class InventoryAgeingReportDto
@@ -127,6 +211,21 @@ namespace POS.Shared.Dtos
         public int UrgentItems { get; set; }
     }
 
+    public class InventoryReorderRowDto
+    {
+        public int ProductId { get; set; }
+        public int? ProductVariantId { get; set; }
+        public string DisplayName { get; set; } = string.Empty;
+        public string CategoryName { get; set; } = string.Empty;
+        public int? SupplierId { get; set; }
+        public string SupplierName { get; set; } = string.Empty;
+        public int Quantity { get; set; }
+        public int ReorderLevel { get; set; }
+        public int SuggestedQuantity { get; set; }
+        public decimal EstimatedPurchaseCost { get; set; }
+        public string Priority { get; set; } = string.Empty;
+    }
+
     public class InvoiceListDto
     {
         public int Id { get; set; }
@@ -168,6 +267,17 @@ namespace POS.Shared.Dtos
     {
         public List<InvoiceItemDto> Items { get; set; } = new();
         public List<PaymentDto> Payments { get; set; } = new();
+    }
+
+    public class InvoiceItemDto
+    {
+        public string ProductName { get; set; } = string.Empty;
+        public string HsnCode { get; set; } = string.Empty;
+        public string GstType { get; set; } = string.Empty;
+        public decimal TaxRate { get; set; }
+        public decimal TaxAmount { get; set; }
+        public int Quantity { get; set; }
+        public decimal LineTotal { get; set; }
     }
 
     public class PaymentDto
@@ -249,6 +359,14 @@ namespace POS.Shared.Dtos
         public List<string> SerialNumbers { get; set; } = new();
     }
 
+    public class SalesReportRequestDto
+    {
+        public string Period { get; set; } = "Today";
+        public DateTime? FromDate { get; set; }
+        public DateTime? ToDate { get; set; }
+        public int? OutletId { get; set; }
+    }
+
     public class SalesReportDto
     {
         public DateTime FromDate { get; set; }
@@ -263,6 +381,74 @@ namespace POS.Shared.Dtos
         public List<SalesDailyTrendDto> DailyTrend { get; set; } = new();
         public List<DailyOutletReconciliationDto> DailyReconciliation { get; set; } = new();
         public List<EmployeeCommissionSummaryDto> EmployeeCommissions { get; set; } = new();
+    }
+
+    public class SalesReportSummaryDto
+    {
+        public int InvoiceCount { get; set; }
+        public int ReturnCount { get; set; }
+        public int QuantitySold { get; set; }
+        public int QuantityReturned { get; set; }
+        public decimal GrossSales { get; set; }
+        public decimal BillDiscount { get; set; }
+        public decimal LineDiscount { get; set; }
+        public decimal ManualDiscount { get; set; }
+        public decimal CouponDiscount { get; set; }
+        public decimal NetSalesBeforeTax { get; set; }
+        public decimal Tax { get; set; }
+        public decimal GrandTotal { get; set; }
+        public decimal PaidAmount { get; set; }
+        public decimal CreditDue { get; set; }
+        public decimal ReturnAmount { get; set; }
+        public decimal RefundedAmount { get; set; }
+        public decimal AverageBill { get; set; }
+        public decimal OperatingExpenses { get; set; }
+        public decimal OperatingExpenseTax { get; set; }
+        public decimal NetSalesAfterOperatingExpenses { get; set; }
+    }
+
+    public class SalesTaxBreakdownDto
+    {
+        public string GstType { get; set; } = string.Empty;
+        public decimal TaxRate { get; set; }
+        public int LineCount { get; set; }
+        public decimal TaxableAmount { get; set; }
+        public decimal TaxAmount { get; set; }
+    }
+
+    public class SalesCouponBreakdownDto
+    {
+        public string Code { get; set; } = string.Empty;
+        public string Name { get; set; } = string.Empty;
+        public int Redemptions { get; set; }
+        public decimal DiscountAmount { get; set; }
+        public decimal SalesAfterDiscount { get; set; }
+    }
+
+    public class SalesDailyTrendDto
+    {
+        public DateTime Date { get; set; }
+        public int InvoiceCount { get; set; }
+        public decimal Discount { get; set; }
+        public decimal Tax { get; set; }
+        public decimal GrandTotal { get; set; }
+    }
+
+    public class DailyOutletReconciliationDto
+    {
+        public DateTime BusinessDate { get; set; }
+        public string OutletName { get; set; } = string.Empty;
+        public int InvoiceCount { get; set; }
+        public int ReturnCount { get; set; }
+        public decimal NetSales { get; set; }
+        public decimal GrossProfit { get; set; }
+        public decimal OperatingExpenses { get; set; }
+        public decimal NetProfit { get; set; }
+        public decimal ExpectedCash { get; set; }
+        public decimal CountedCash { get; set; }
+        public decimal CashVariance { get; set; }
+        public decimal ShiftSalesVariance { get; set; }
+        public string ReconciliationStatus { get; set; } = string.Empty;
     }
 
     public class EmployeeCommissionSummaryDto

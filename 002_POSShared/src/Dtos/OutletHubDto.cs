@@ -22,6 +22,25 @@ public sealed class OutletHubPairRequestDto
     public string DeviceName { get; set; } = string.Empty;
 }
 
+public sealed class OutletHubDevicePairRequestDto
+{
+    public string SessionId { get; set; } = string.Empty;
+    public string PairingCode { get; set; } = string.Empty;
+    public string AppCode { get; set; } = string.Empty;
+    public string DeviceType { get; set; } = string.Empty;
+    public string UserId { get; set; } = string.Empty;
+    public string UserDisplayName { get; set; } = string.Empty;
+}
+
+public sealed class OutletHubDevicePairResultDto
+{
+    public bool IsSuccess { get; set; }
+    public string Message { get; set; } = string.Empty;
+    public int ClientTenantId { get; set; }
+    public int OutletId { get; set; }
+    public string OutletName { get; set; } = string.Empty;
+}
+
 public sealed class OutletHubDiscoveryDto
 {
     public string Protocol { get; set; } = "galdano-hub-v1";
@@ -73,6 +92,27 @@ public sealed class OutletHubFleetHealthDto
     public DateTime GeneratedAtUtc { get; set; }
     public List<OutletHubAppUsageDto> AppUsage { get; set; } = new();
     public List<OutletHubDeviceDto> Devices { get; set; } = new();
+}
+
+public sealed class OutletHubAppUsageDto
+{
+    public string AppCode { get; set; } = string.Empty;
+    public string DisplayName { get; set; } = string.Empty;
+    public int RegisteredDevices { get; set; }
+    public int OnlineDevices { get; set; }
+    public int ConnectedUsers { get; set; }
+}
+
+public sealed class OutletHubDeviceDto
+{
+    public string DeviceId { get; set; } = string.Empty;
+    public string DeviceName { get; set; } = string.Empty;
+    public string DeviceType { get; set; } = string.Empty;
+    public string AppCode { get; set; } = string.Empty;
+    public string UserDisplayName { get; set; } = string.Empty;
+    public bool IsOnline { get; set; }
+    public bool IsRevoked { get; set; }
+    public DateTime? LastSeenAtUtc { get; set; }
 }
 
 public sealed class OutletHubStatusDto
@@ -148,6 +188,22 @@ public sealed class OutletSyncPushRequestDto
 {
     public string HubId { get; set; } = string.Empty;
     public List<OutletSyncOperationDto> Operations { get; set; } = new();
+}
+
+public sealed class OutletSyncOperationDto
+{
+    public Guid OperationId { get; set; }
+    public string OperationType { get; set; } = string.Empty;
+    public string PayloadJson { get; set; } = string.Empty;
+    public DateTime OccurredAtUtc { get; set; }
+}
+
+public sealed class OutletSyncFailureDto
+{
+    public Guid OperationId { get; set; }
+    public string OperationType { get; set; } = string.Empty;
+    public string Reason { get; set; } = string.Empty;
+    public DateTime FailedAtUtc { get; set; }
 }
 
 public sealed class OutletSyncPushResultDto

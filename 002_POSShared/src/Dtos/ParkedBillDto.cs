@@ -43,6 +43,16 @@ public class ParkedBillDto
     public bool IsExpired => ExpiresAt.HasValue && ExpiresAt.Value <= DateTime.UtcNow;
 }
 
+public class ParkedBillItemDto
+{
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public string ProductName { get; set; } = string.Empty;
+    public string? VariantName { get; set; }
+    public int Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
+}
+
 public class UpsertParkedBillDto
 {
     public int OutletId { get; set; }
@@ -63,4 +73,13 @@ public class UpsertParkedBillDto
     public bool IsSalesReturn { get; set; }
     public DateTime StartedAt { get; set; }
     public List<UpsertParkedBillItemDto> Items { get; set; } = new();
+}
+
+public class UpsertParkedBillItemDto
+{
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public int Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
+    public string Note { get; set; } = string.Empty;
 }

@@ -34,3 +34,16 @@ public sealed class PlatformFleetTenantDto
     public List<PlatformFleetHubDto> Hubs { get; set; } = new();
     public List<SubscriptionAppEntitlementDto> AppEntitlements { get; set; } = new();
 }
+
+public sealed class PlatformFleetHubDto
+{
+    public string HubId { get; set; } = string.Empty;
+    public string HubName { get; set; } = string.Empty;
+    public int OutletId { get; set; }
+    public string OutletName { get; set; } = string.Empty;
+    public string AppVersion { get; set; } = string.Empty;
+    public bool IsOnline { get; set; }
+    public long PendingUploadCount { get; set; }
+    public long FailedOperationCount { get; set; }
+    public DateTime? LastSeenAtUtc { get; set; }
+}

@@ -50,3 +50,9 @@ public class PrintRouteUpsertDto
     public bool IsDefault { get; set; }
     public bool IsActive { get; set; } = true;
 }
+
+public class InstalledPrinterDto
+{
+    public string Name { get; set; } = string.Empty;
+    public bool IsDefault { get; set; }
+}

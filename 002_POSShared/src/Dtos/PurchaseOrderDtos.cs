@@ -31,6 +31,21 @@ public class PurchaseOrderDto
     public List<PurchaseOrderLineDto> Lines { get; set; } = [];
 }
 
+public class PurchaseOrderLineDto
+{
+    public string DisplayName { get; set; } = string.Empty;
+
+    public string CategoryName { get; set; } = string.Empty;
+
+    public string Barcode { get; set; } = string.Empty;
+
+    public int SuggestedQuantity { get; set; }
+
+    public decimal UnitCost { get; set; }
+
+    public decimal LineTotal { get; set; }
+}
+
 public class PurchaseOrderCreateFromReorderDto
 {
     [Range(1, int.MaxValue)]

@@ -49,6 +49,38 @@ public sealed class SubscriptionAppEntitlementDto
     public int RemainingCount => Math.Max(0, AllowedCount - RegisteredCount);
 }
 
+public class SubscriptionFeatureDto
+{
+    public string Code { get; set; } = string.Empty;
+
+    public string Name { get; set; } = string.Empty;
+
+    public bool IsEnabled { get; set; }
+}
+
+public class SubscriptionPlanDto
+{
+    public int Id { get; set; }
+
+    public string Code { get; set; } = string.Empty;
+
+    public string Name { get; set; } = string.Empty;
+
+    public string BillingCycle { get; set; } = string.Empty;
+
+    public string Currency { get; set; } = "INR";
+
+    public decimal? Amount { get; set; }
+
+    public int MaxOutlets { get; set; }
+
+    public int MaxUsers { get; set; }
+
+    public int MaxDevicesPerOutlet { get; set; }
+
+    public bool IsActive { get; set; }
+}
+
 public class TenantSubscriptionDto
 {
     public int Id { get; set; }
@@ -164,4 +196,36 @@ public class SubscriptionChangeDto
     public string ExternalReference { get; set; } = string.Empty;
 
     public string Notes { get; set; } = string.Empty;
+}
+
+public class SubscriptionEventDto
+{
+    public int Id { get; set; }
+
+    public int ClientTenantId { get; set; }
+
+    public string EventType { get; set; } = string.Empty;
+
+    public string PlanCode { get; set; } = string.Empty;
+
+    public string Status { get; set; } = string.Empty;
+
+    public string Reason { get; set; } = string.Empty;
+
+    public DateTime CreatedAt { get; set; }
+}
+
+public class SubscriptionAlertDto
+{
+    public long Id { get; set; }
+
+    public int ClientTenantId { get; set; }
+
+    public string AlertType { get; set; } = string.Empty;
+
+    public string Message { get; set; } = string.Empty;
+
+    public bool IsRead { get; set; }
+
+    public DateTime CreatedAt { get; set; }
 }

@@ -37,6 +37,32 @@ public class DiningTableDto
     public List<TableOrderItemDto> Items { get; set; } = [];
 }
 
+public class AdminDiningTableDto
+{
+    public int Id { get; set; }
+
+    public int OutletId { get; set; }
+
+    public string Code { get; set; } = string.Empty;
+
+    public string Section { get; set; } = string.Empty;
+
+    public bool IsActive { get; set; } = true;
+}
+
+public class DiningTableUpsertDto
+{
+    public int Id { get; set; }
+
+    public int OutletId { get; set; }
+
+    public string Code { get; set; } = string.Empty;
+
+    public string Section { get; set; } = string.Empty;
+
+    public bool IsActive { get; set; } = true;
+}
+
 public class TableOrderDto
 {
     public int Id { get; set; }
@@ -128,6 +154,21 @@ public class UpsertTableOrderItemDto
     public decimal UnitPrice { get; set; }
 
     public string Note { get; set; } = "Regular";
+}
+
+public class TableOrderItemDto
+{
+    public int ProductId { get; set; }
+
+    public int? ProductVariantId { get; set; }
+
+    public string ProductName { get; set; } = string.Empty;
+
+    public string? VariantName { get; set; }
+
+    public int Quantity { get; set; }
+
+    public decimal UnitPrice { get; set; }
 }
 
 public class DigitalOrderQueueItemDto
