@@ -6,7 +6,7 @@ public class CustomerDto
     public string Name { get; set; } = string.Empty;
     public string? PhoneNumber { get; set; }
     public string? Email { get; set; }
-    public string? Address { get; set; }
+    public string Address { get; set; } = string.Empty;
     public DateTime? DateOfBirth { get; set; }
     public DateTime? AnniversaryDate { get; set; }
     public bool IsActive { get; set; } = true;
