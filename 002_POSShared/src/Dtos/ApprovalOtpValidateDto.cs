@@ -36,6 +36,8 @@ public class ApprovalOtpCreateDto
 
 public class ApprovalOtpRequestDto
 {
+    public Guid RequestId { get; set; }
+
     public decimal Amount { get; set; }
 
     public string CustomerName { get; set; } = string.Empty;

@@ -10,6 +10,7 @@ public class LoginResultDto
 {
     public bool IsSuccess { get; set; }
     public string Message { get; set; } = string.Empty;
+    public string Token { get; set; } = string.Empty;
     public AuthUserDto? User { get; set; }
 }
 

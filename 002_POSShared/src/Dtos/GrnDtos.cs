@@ -87,6 +87,7 @@ public class PurchaseReturnFilterDto
 
 public class PurchaseReturnDto
 {
+    public int Id { get; set; }
     public string ReturnNumber { get; set; } = string.Empty;
     public DateTime ReturnDate { get; set; }
     public string GrnNumber { get; set; } = string.Empty;
