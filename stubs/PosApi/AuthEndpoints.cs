@@ -23,7 +23,6 @@ public static class AuthEndpoints
             StaffUserId = user.StaffUserId,
             ClientTenantId = user.ClientTenantId,
             DisplayName = user.DisplayName,
-            UserName = user.UserName,
             UserType = user.UserType,
             RoleCode = user.RoleCode,
             RoleName = role?.Name ?? user.RoleCode,

@@ -17,19 +17,18 @@ public partial class PosStore
             .Where(c => outletId is not > 0 || c.OutletId is null || c.OutletId == outletId)
             .OrderBy(c => c.ParentCategoryName).ThenBy(c => c.Name).ToList();
 
-    public CategoryDto SaveCategory(StoreUser user, int id, CategoryUpsertDto model)
+    public CategoryDto SaveCategory(StoreUser user, int id, CategoryUpsertDto model, int? clientId = null)
     {
         Validate(model);
         var name = model.Name?.Trim() ?? string.Empty;
         if (name.Length == 0) throw new ApiProblemException("Category name is required.");
-        var tenantId = TenantOf(user, model.ClientTenantId);
+        var tenantId = TenantOf(user, clientId);
         var category = id == 0
             ? Own(new CategoryDto { Id = NextId<CategoryDto>() }, tenantId)
             : Find(Categories, user, c => c.Id == id, $"Category {id}");
         var parent = model.ParentCategoryId is > 0 ? Find(Categories, user, c => c.Id == model.ParentCategoryId, "Parent category") : null;
         if (parent?.Id == category.Id) throw new ApiProblemException("A category cannot be its own parent.");
         category.Name = name;
-        category.ClientTenantId = tenantId;
         category.OutletId = model.OutletId is > 0 ? Outlet(user, model.OutletId).Id : null;
         category.ParentCategoryId = parent?.Id;
         category.ParentCategoryName = parent?.Name;
@@ -126,20 +125,20 @@ public partial class PosStore
             SellingPrice = v.SellingPrice, TrackStock = v.TrackStock, StockQuantity = oldVariantStock.GetValueOrDefault(v.Id),
             ReorderLevel = v.ReorderLevel, IsDefault = v.IsDefault, IsActive = v.IsActive
         }).ToList();
-        product.StockQuantity = product.Variants.Count == 0 ? oldStock : 0;
+        product.StockQuantity = product.Variants.Count == 0 ? oldStock : product.Variants.Sum(v => v.StockQuantity);
         if (id == 0) Products.Add(product);
 
         var stockOutlet = Outlet(user, product.OutletId);
         if (product.Variants.Count == 0 && model.StockQuantity != oldStock)
         {
-            MoveStock(user, stockOutlet, product, null, model.StockQuantity - oldStock, ReferenceType.ManualAdjustment, product.Name, id == 0 ? "Opening stock" : "Stock set on product save");
+            MoveStock(stockOutlet, product, null, model.StockQuantity - oldStock, ReferenceType.ManualAdjustment, string.Empty, id == 0 ? "Opening stock" : "Stock set on product save");
         }
 
         foreach (var (variant, requested) in product.Variants.Zip(model.Variants.Where(v => !string.IsNullOrWhiteSpace(v.Name))))
         {
             if (requested.StockQuantity != variant.StockQuantity)
             {
-                MoveStock(user, stockOutlet, product, variant, requested.StockQuantity - variant.StockQuantity, ReferenceType.ManualAdjustment, product.Name, oldVariantStock.ContainsKey(variant.Id) ? "Stock set on product save" : "Opening stock");
+                MoveStock(stockOutlet, product, variant, requested.StockQuantity - variant.StockQuantity, ReferenceType.ManualAdjustment, string.Empty, oldVariantStock.ContainsKey(variant.Id) ? "Stock set on product save" : "Opening stock");
             }
         }
 
@@ -165,7 +164,7 @@ public partial class PosStore
                         Name = v.Name, UniversalBarcode = v.UniversalBarcode, PurchasePrice = v.PurchasePrice, SellingPrice = v.SellingPrice,
                         IsActive = v.IsActive, TrackStock = v.TrackStock, StockQuantity = v.StockQuantity, ReorderLevel = v.ReorderLevel, IsDefault = v.IsDefault
                     }).ToList()
-                    : (row.Variants ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select((part, index) =>
+                    : row.Variants.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select((part, index) =>
                     {
                         var parts = part.Split(':', StringSplitOptions.TrimEntries);
                         return new ProductVariantUpsertDto
@@ -177,7 +176,7 @@ public partial class PosStore
                     }).ToList();
                 var product = SaveProduct(user, 0, new ProductUpsertDto
                 {
-                    ClientTenantId = tenantId, Name = row.Name?.Trim() ?? string.Empty, UniversalBarcode = row.UniversalBarcode, BrandName = row.BrandName,
+                    ClientTenantId = tenantId, Name = row.Name.Trim(), UniversalBarcode = row.UniversalBarcode, BrandName = row.BrandName,
                     CompanyName = row.CompanyName, ProductCode = row.ProductCode, CategoryId = category.Id, FoodType = row.FoodType,
                     KitchenDepartment = row.KitchenDepartment, Uom = row.Uom, HsnCode = row.HsnCode, GstType = row.GstType,
                     PurchasePrice = row.PurchasePrice, SellingPrice = row.SellingPrice > 0 ? row.SellingPrice : variants.Select(v => v.SellingPrice).DefaultIfEmpty().Max(),
@@ -207,7 +206,7 @@ public partial class PosStore
             parent = Scoped(Categories, user, tenantId).FirstOrDefault(c => c.ParentCategoryId == parent?.Id
                                                                              && (c.OutletId is null || c.OutletId == outletId)
                                                                              && c.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
-                     ?? SaveCategory(user, 0, new CategoryUpsertDto { Name = name, ClientTenantId = tenantId, OutletId = outletId, ParentCategoryId = parent?.Id, IsActive = true });
+                     ?? SaveCategory(user, 0, new CategoryUpsertDto { Name = name, OutletId = outletId, ParentCategoryId = parent?.Id, IsActive = true }, tenantId);
         }
 
         return parent ?? throw new ApiProblemException("Category path is required.");

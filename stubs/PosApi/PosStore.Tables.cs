@@ -7,7 +7,7 @@ namespace PosApi;
 
 public partial class PosStore
 {
-    public List<DiningTableDto> DiningTables { get; } = [];
+    public List<AdminDiningTableDto> DiningTables { get; } = [];
     public List<TableOrderDto> TableOrders { get; } = [];
     public List<ParkedBillDto> ParkedBills { get; } = [];
 
@@ -27,32 +27,34 @@ public partial class PosStore
     {
         var outletIds = OutletsOf(user).Select(o => o.Id).ToHashSet();
         var now = DateTime.UtcNow;
-        return DiningTables.Where(t => outletIds.Contains(t.OutletId)).OrderBy(t => t.OutletId).ThenBy(t => t.Section).ThenBy(t => t.Code)
+        return DiningTables.Where(t => t.IsActive && outletIds.Contains(t.OutletId)).OrderBy(t => t.OutletId).ThenBy(t => t.Section).ThenBy(t => t.Code)
             .Select(table =>
             {
                 var order = TableOrders.FirstOrDefault(o => o.DiningTableId == table.Id);
-                table.ActiveOrderId = order?.Id;
-                table.Status = order is null ? DiningTableStatus.Blank : order.Items.Count == 0 ? DiningTableStatus.Running : DiningTableStatus.RunningKot;
-                table.ElapsedMinutes = order is null ? 0 : (int)(now - order.StartedAt).TotalMinutes;
-                table.Total = order is null ? 0 : OrderTotal(order);
-                table.Token = order?.Token;
-                table.OrderSource = order?.OrderSource ?? "POS";
-                table.HasQrOrder = order is not null && order.OrderSource != "POS";
-                table.ExternalOrderStatus = order?.ExternalOrderStatus ?? string.Empty;
-                table.AcceptedAt = order?.AcceptedAt;
-                table.RejectedAt = order?.RejectedAt;
-                table.Items = order?.Items ?? [];
-                return table;
+                return new DiningTableDto
+                {
+                    Id = table.Id, Code = table.Code, Section = table.Section, OutletId = table.OutletId, ActiveOrderId = order?.Id,
+                    Status = order is null ? DiningTableStatus.Blank : order.Items.Count == 0 ? DiningTableStatus.Running : DiningTableStatus.RunningKot,
+                    ElapsedMinutes = order is null ? 0 : (int)(now - order.StartedAt).TotalMinutes,
+                    Total = order is null ? 0 : OrderTotal(order),
+                    Token = order?.Token,
+                    OrderSource = order?.OrderSource ?? "POS",
+                    HasQrOrder = order is not null && order.OrderSource != "POS",
+                    ExternalOrderStatus = order?.ExternalOrderStatus ?? string.Empty,
+                    AcceptedAt = order?.AcceptedAt,
+                    RejectedAt = order?.RejectedAt,
+                    Items = order?.Items ?? []
+                };
             }).ToList();
     }
 
     public static decimal OrderTotal(TableOrderDto order)
         => Math.Max(0, order.Items.Sum(i => i.Quantity * i.UnitPrice) - order.Discount + order.Tax);
 
-    public DiningTableDto Table(StoreUser user, string tableCode, int? outletId)
+    public AdminDiningTableDto Table(StoreUser user, string tableCode, int? outletId)
     {
         var outletIds = outletId is > 0 ? [Outlet(user, outletId).Id] : OutletsOf(user).Select(o => o.Id).ToList();
-        return DiningTables.FirstOrDefault(t => outletIds.Contains(t.OutletId) && t.Code.Equals(tableCode.Trim(), StringComparison.OrdinalIgnoreCase))
+        return DiningTables.FirstOrDefault(t => t.IsActive && outletIds.Contains(t.OutletId) && t.Code.Equals(tableCode.Trim(), StringComparison.OrdinalIgnoreCase))
                ?? throw new ApiProblemException($"Table {tableCode} was not found.", 404, "Not found");
     }
 
@@ -93,7 +95,7 @@ public partial class PosStore
             return new TableOrderItemDto
             {
                 ProductId = product.Id, ProductVariantId = variant?.Id, ProductName = product.Name, VariantName = variant?.Name,
-                Quantity = i.Quantity, UnitPrice = i.UnitPrice, Note = i.Note, Source = i.Source, SourceToken = i.SourceToken, SourceOrderId = i.SourceOrderId
+                Quantity = i.Quantity, UnitPrice = i.UnitPrice
             };
         }).ToList();
         return order;
@@ -146,7 +148,7 @@ public partial class PosStore
             return new ParkedBillItemDto
             {
                 ProductId = product.Id, ProductVariantId = variant?.Id, ProductName = product.Name, VariantName = variant?.Name,
-                Quantity = i.Quantity, UnitPrice = i.UnitPrice, Note = i.Note
+                Quantity = i.Quantity, UnitPrice = i.UnitPrice
             };
         }).ToList();
         if (id is null) ParkedBills.Add(bill);
