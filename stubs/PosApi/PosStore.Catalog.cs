@@ -156,8 +156,6 @@ public partial class PosStore
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(row.CategoryPath)) throw new ApiProblemException("Category path is required.");
-                var category = CategoryPath(user, tenantId, outletId, row.CategoryPath);
                 var variants = row.VariantRows.Count > 0
                     ? row.VariantRows.Select(v => new ProductVariantUpsertDto
                     {
@@ -174,17 +172,23 @@ public partial class PosStore
                             SellingPrice = decimal.TryParse(parts.Length > 2 ? parts[2] : parts.ElementAtOrDefault(1), out var selling) ? selling : row.SellingPrice
                         };
                     }).ToList();
-                var product = SaveProduct(user, 0, new ProductUpsertDto
+                var model = new ProductUpsertDto
                 {
                     ClientTenantId = tenantId, Name = row.Name.Trim(), UniversalBarcode = row.UniversalBarcode, BrandName = row.BrandName,
-                    CompanyName = row.CompanyName, ProductCode = row.ProductCode, CategoryId = category.Id, FoodType = row.FoodType,
-                    KitchenDepartment = row.KitchenDepartment, Uom = row.Uom, HsnCode = row.HsnCode, GstType = row.GstType,
+                    CompanyName = row.CompanyName, ProductCode = row.ProductCode, CategoryId = int.MaxValue, KitchenDepartment = row.KitchenDepartment, HsnCode = row.HsnCode,
                     PurchasePrice = row.PurchasePrice, SellingPrice = row.SellingPrice > 0 ? row.SellingPrice : variants.Select(v => v.SellingPrice).DefaultIfEmpty().Max(),
                     WholesalePrice = row.WholesalePrice, SpecialPrice = row.SpecialPrice, TaxRate = row.TaxRate, CessRate = row.CessRate,
                     SalesCommissionPercent = row.SalesCommissionPercent, TrackStock = row.TrackStock, StockQuantity = row.StockQuantity,
                     ReorderLevel = row.ReorderLevel, ReorderQuantity = row.ReorderQuantity, ExpiryAlertDays = row.ExpiryAlertDays,
                     IsQuickItem = row.IsQuickItem, IsActive = row.IsActive, Variants = variants
-                }, outletId);
+                };
+                if (row.FoodType.Length > 0) model.FoodType = row.FoodType;
+                if (row.Uom.Length > 0) model.Uom = row.Uom;
+                if (row.GstType.Length > 0) model.GstType = row.GstType;
+                Validate(model);
+                if (string.IsNullOrWhiteSpace(row.CategoryPath)) throw new ApiProblemException("Category path is required.");
+                model.CategoryId = CategoryPath(user, tenantId, outletId, row.CategoryPath).Id;
+                var product = SaveProduct(user, 0, model, outletId);
                 result.Rows.Add(new ProductBulkImportRowResultDto { RowNumber = row.RowNumber, Success = true, Message = $"Created {product.Name}.", Product = product });
             }
             catch (ApiProblemException problem)

@@ -8,7 +8,7 @@ using POS.Shared.Enums;
 
 namespace PosApi;
 
-public sealed record SoldLine(int ProductId, int? ProductVariantId, string? VariantName, string CategoryName, decimal UnitPrice,
+public sealed record SoldLine(int ProductId, int? ProductVariantId, string ProductName, string? VariantName, string CategoryName, decimal UnitPrice,
     decimal Discount, decimal UnitCost, decimal CommissionPercent, InvoiceItemDto Item);
 
 public sealed class InvoiceRecord
@@ -59,7 +59,7 @@ public partial class PosStore
             var (product, variant) = CatalogItem(user, item.ProductId, item.ProductVariantId);
             var lineTotal = item.Quantity * item.UnitPrice - item.Discount;
             var rate = product.TaxRate;
-            return new SoldLine(product.Id, variant?.Id, variant?.Name, product.CategoryName, item.UnitPrice, item.Discount,
+            return new SoldLine(product.Id, variant?.Id, product.Name, variant?.Name, product.CategoryName, item.UnitPrice, item.Discount,
                 variant?.PurchasePrice ?? product.PurchasePrice, product.SalesCommissionPercent, new InvoiceItemDto
                 {
                     ProductName = DisplayName(product, variant), HsnCode = product.HsnCode, GstType = product.GstType, TaxRate = rate,

@@ -22,7 +22,7 @@ public partial class PosStore
         {
             ClientTenantId = client.Id, BusinessProfileCode = client.BusinessProfileCode, PreferredPosExperience = food ? "Food" : "Retail",
             CanUseFoodPos = food, CanUseRetailPos = true, EnabledFeatureCodes = client.EnabledFeatureCodes.ToList(),
-            ConfiguredInvoiceSeriesOutletIds = Series.Where(s => s.IsActive && outletIds.Contains(s.OutletId)).Select(s => s.OutletId).ToList()
+            ConfiguredInvoiceSeriesOutletIds = Series.Where(s => s.Id > 0 && s.IsActive && outletIds.Contains(s.OutletId)).Select(s => s.OutletId).ToList()
         };
     }
 

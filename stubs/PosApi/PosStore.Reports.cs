@@ -10,11 +10,12 @@ public partial class PosStore
     private static (DateTime From, DateTime To) ReportRange(string? period, DateTime? fromDate, DateTime? toDate)
     {
         var today = DateTime.UtcNow.Date;
+        var month = today.AddDays(1 - today.Day);
         return period?.Trim().ToLowerInvariant() switch
         {
-            "month" => (new DateTime(today.Year, today.Month, 1), new DateTime(today.Year, today.Month, 1).AddMonths(1)),
-            "quarter" => (new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1), new DateTime(today.Year, (today.Month - 1) / 3 * 3 + 1, 1).AddMonths(3)),
-            "year" => (new DateTime(today.Year, 1, 1), new DateTime(today.Year + 1, 1, 1)),
+            "month" => (month, month.AddMonths(1)),
+            "quarter" => (month.AddMonths(-((today.Month - 1) % 3)), month.AddMonths(3 - (today.Month - 1) % 3)),
+            "year" => (month.AddMonths(1 - today.Month), month.AddMonths(13 - today.Month)),
             "custom" => ((fromDate ?? today).Date, (toDate ?? fromDate ?? today).Date.AddDays(1)),
             _ => (today, today.AddDays(1))
         };
@@ -32,7 +33,7 @@ public partial class PosStore
     private static decimal Taxable(SoldLine line, InvoiceRecord record) => line.Item.LineTotal - (record.TaxInclusive ? line.Item.TaxAmount : 0);
 
     private static decimal Net(SoldLine line, InvoiceRecord record)
-        => Taxable(line, record) - (record.Invoice.SubTotal == 0 ? 0 : record.Invoice.Discount * line.Item.LineTotal / record.Invoice.SubTotal);
+        => Math.Round(Taxable(line, record) - (record.Invoice.SubTotal == 0 ? 0 : record.Invoice.Discount * line.Item.LineTotal / record.Invoice.SubTotal), 2);
 
     private static decimal Percent(decimal part, decimal whole) => whole == 0 ? 0 : Math.Round(part * 100 / whole, 2);
 
@@ -80,7 +81,7 @@ public partial class PosStore
                 var returned = g.Where(x => x.Record.Invoice.IsSalesReturn).ToList();
                 return new TopSellingItemDto
                 {
-                    ProductId = g.Key.ProductId, ProductVariantId = g.Key.ProductVariantId, ProductName = g.First().Line.Item.ProductName,
+                    ProductId = g.Key.ProductId, ProductVariantId = g.Key.ProductVariantId, ProductName = g.First().Line.ProductName,
                     VariantName = g.First().Line.VariantName, HsnCode = g.First().Line.Item.HsnCode,
                     SoldQuantity = sold.Sum(x => x.Line.Item.Quantity), ReturnedQuantity = returned.Sum(x => x.Line.Item.Quantity),
                     NetQuantity = sold.Sum(x => x.Line.Item.Quantity) - returned.Sum(x => x.Line.Item.Quantity),
@@ -173,7 +174,7 @@ public partial class PosStore
                 var cost = g.Sum(x => x.Sign * x.Line.Item.Quantity * x.Line.UnitCost);
                 return new ProfitLossLineDto
                 {
-                    ProductId = g.Key.ProductId, ProductVariantId = g.Key.ProductVariantId, ProductName = g.First().Line.Item.ProductName,
+                    ProductId = g.Key.ProductId, ProductVariantId = g.Key.ProductVariantId, ProductName = g.First().Line.ProductName,
                     VariantName = g.First().Line.VariantName, CategoryName = g.First().Line.CategoryName, Quantity = g.Sum(x => x.Sign * x.Line.Item.Quantity),
                     NetRevenue = revenue, CostOfGoodsSold = cost, GrossProfit = revenue - cost, MarginPercent = Percent(revenue - cost, revenue)
                 };

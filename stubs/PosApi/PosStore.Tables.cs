@@ -140,7 +140,7 @@ public partial class PosStore
         bill.Tax = request.Tax;
         bill.AmountPaid = request.AmountPaid;
         bill.IsSalesReturn = request.IsSalesReturn;
-        bill.StartedAt = request.StartedAt == default ? DateTime.UtcNow : request.StartedAt;
+        bill.StartedAt = request.StartedAt != default ? request.StartedAt : bill.StartedAt != default ? bill.StartedAt : DateTime.UtcNow;
         bill.ParkedAt = DateTime.UtcNow;
         bill.Items = request.Items.Where(i => i.Quantity > 0).Select(i =>
         {

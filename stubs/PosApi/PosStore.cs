@@ -74,6 +74,7 @@ public partial class PosStore
     public List<OutletDto> Outlets { get; } = [];
     public List<StoreUser> Users { get; } = [];
     public List<StoreRole> Roles { get; } = [];
+    // Id 0: the outlet's default series, in use but not yet saved through the invoice-series settings.
     public List<InvoiceSeriesSettingsDto> Series { get; } = [];
 
     public PosStore(SeedOptions seed)
@@ -178,7 +179,7 @@ public partial class PosStore
         var series = Series.FirstOrDefault(s => s.OutletId == outlet.Id);
         if (series is null)
         {
-            series = new InvoiceSeriesSettingsDto { Id = NextId<InvoiceSeriesSettingsDto>(), OutletId = outlet.Id, OutletName = outlet.Name, OutletCode = outlet.Code };
+            series = new InvoiceSeriesSettingsDto { OutletId = outlet.Id, OutletName = outlet.Name, OutletCode = outlet.Code };
             Series.Add(series);
         }
 
