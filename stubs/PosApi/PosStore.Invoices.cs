@@ -49,8 +49,10 @@ public partial class PosStore
         request.Payments.ForEach(Validate);
         if (request.Items.Count == 0) throw new ApiProblemException("Add at least one item to the bill.");
         var outlet = Outlet(user, request.OutletId);
-        var customer = request.CustomerId is > 0 ? Find(Customers, user, c => c.Id == request.CustomerId, $"Customer {request.CustomerId}") : null;
-        var original = request.IsSalesReturn && request.OriginalInvoiceId is > 0 ? InvoiceRecordOf(user, request.OriginalInvoiceId.Value).Invoice : null;
+        var originalRecord = request.IsSalesReturn && request.OriginalInvoiceId is > 0 ? InvoiceRecordOf(user, request.OriginalInvoiceId.Value) : null;
+        var original = originalRecord?.Invoice;
+        var customerId = request.CustomerId is > 0 ? request.CustomerId : originalRecord?.CustomerId;
+        var customer = customerId is not null ? Find(Customers, user, c => c.Id == customerId, $"Customer {customerId}") : null;
         var taxExclusive = request.Tax > 0;
         var client = Clients.FirstOrDefault(c => c.Id == outlet.ClientTenantId);
 
