@@ -6,5 +6,6 @@ public enum DiningTableStatus
     Running = 1,
     RunningKot = 2,
     Printed = 3,
-    Paid = 4
+    Paid = 4,
+    Available = Blank
 }

@@ -7,7 +7,7 @@ namespace POS.Shared.Services;
 
 internal static class ApiClientHelper
 {
-    public static async Task<HttpClient> CreateAuthorizedClientAsync(IHttpClientFactory factory, IClientAuthService authService)
+    public static async Task<HttpClient> CreateAuthorizedClientAsync(this IHttpClientFactory factory, IClientAuthService authService)
     {
         var client = factory.CreatePosApiClient();
         var token = await authService.GetSessionTokenAsync();
@@ -57,7 +57,7 @@ internal static class ApiClientHelper
         }
     }
 
-    internal static async Task EnsureSuccessOrThrowFriendlyAsync(HttpResponseMessage response, string? fallbackMessage = null)
+    internal static async Task EnsureSuccessOrThrowFriendlyAsync(this HttpResponseMessage response, string? fallbackMessage = null)
     {
         if (response.IsSuccessStatusCode)
         {

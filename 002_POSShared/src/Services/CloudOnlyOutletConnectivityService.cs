@@ -52,5 +52,6 @@ public sealed class CloudOnlyOutletConnectivityService : IOutletConnectivityServ
         return Task.CompletedTask;
     }
     public Uri GetActiveApiBaseAddress() => new(Profile.CloudApiBaseUrl, UriKind.Absolute);
+    public void SetApiOverride(string localApiBaseUrl) { }
     private static string EnsureTrailingSlash(string value) => value.EndsWith('/') ? value : value + "/";
 }

@@ -35,4 +35,5 @@ public interface IOutletConnectivityService
     Task SetModeAsync(string mode, CancellationToken cancellationToken = default);
     Task RefreshAsync(CancellationToken cancellationToken = default);
     Uri GetActiveApiBaseAddress();
+    void SetApiOverride(string localApiBaseUrl);
 }
