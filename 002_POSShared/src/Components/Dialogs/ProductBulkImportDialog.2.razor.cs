@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using POS.Shared.Dtos;
-using POS.Shared.Localization;
 
 namespace POS.Shared.Components.Dialogs;
 

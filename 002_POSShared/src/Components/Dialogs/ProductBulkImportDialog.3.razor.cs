@@ -5,9 +5,6 @@ namespace POS.Shared.Components.Dialogs
 {
     public partial class ProductBulkImportDialog : ComponentBase
     {
-        private CategoryDto? _defaultCategory;
-        private TaxRuleDto? _defaultTaxRule;
-
         private ProductBulkImportRowDto? ParseQuickEntryLine(string line)
         {
             if (string.IsNullOrWhiteSpace(line))

@@ -29,10 +29,6 @@ public partial class ProductBulkImportDialog : ComponentBase
     private bool _scopeInitialized;
     private int _bulkClientScopeInputKey;
     private int _bulkOutletScopeInputKey;
-    private ProductBulkImportResultDto? _result;
-    private CategoryDto? _defaultCategory;
-    private TaxRuleDto? _defaultTaxRule;
-    private int _pageIndex;
 
     private ProductVariantProfileGuide VariantGuide => ProductVariantProfileGuide.For(BusinessProfileCode);
     private ProductCategoryProfileGuide CategoryGuide => ProductCategoryProfileGuide.For(BusinessProfileCode);

@@ -15,13 +15,9 @@ using MudBlazor;
 using POS.Shared.Components.Layout;
 using POS.Shared.Components.Shared;
 using POS.Shared.Dtos;
-using POS.Shared.Services.Interfaces;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Layout(typeof(PosMainLayout))]
-[Route("/reports/tax")]
 public partial class TaxReportsPage : ComponentBase
 {
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -8,7 +8,6 @@ using POS.Shared;
 using POS.Shared.Components.Layout;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
-using POS.Shared.Services.Interfaces;
 
 namespace POS.Shared.Components.Pages
 {

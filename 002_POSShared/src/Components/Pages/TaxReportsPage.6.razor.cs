@@ -6,9 +6,6 @@ using POS.Shared.Services;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Layout(typeof(PosMainLayout))]
-[Route("/reports/tax")]
 public partial class TaxReportsPage : ComponentBase
 {
     private sealed record HsnSummaryRow(string HsnCode, int Quantity, decimal Taxable, decimal Tax);

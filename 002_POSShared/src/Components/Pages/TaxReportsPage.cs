@@ -44,8 +44,6 @@ public partial class TaxReportsPage : ComponentBase
         }
     }
 
-    private sealed partial record HsnSummaryRow(string HsnCode, int Quantity, decimal Taxable, decimal Tax);
-
     private static List<Gstr2bPortalRow> ParseGstr2bRows(string json)
     {
         using var document = JsonDocument.Parse(json);

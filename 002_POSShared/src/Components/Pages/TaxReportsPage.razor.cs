@@ -8,16 +8,10 @@ namespace POS.Shared.Components.Pages;
 /// <summary>
 /// Tax Reports page. Four tabs: Summary, Filing, Reconcile and Registers.
 /// </summary>
-[Authorize]
-[Route("/reports/tax")]
-[Layout(typeof(PosMainLayout))]
 public partial class TaxReportsPage : ComponentBase
 {
     private const string SummaryTab = "summary";
     private const string FilingTab = "filing";
     private const string ReconcileTab = "reconcile";
     private const string RegistersTab = "registers";
-
-    private string _errorMessage;
-    private bool _isLoading;
 }
