@@ -504,7 +504,7 @@ internal sealed class BridgeDashboardForm : Form
         settings.ClaimBatchSize = (int)_batchSize.Value;
         settings.DryRun = _dryRun.Checked;
         settings.AllowedTargets = _allowedTargets.Text
-            .Split(['\r', '\n', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Split(['\r', '\n', ';'], StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length > 0)
             .Distinct(StringComparer.OrdinalIgnoreCase)
             .ToList();
     }
@@ -518,7 +518,7 @@ internal sealed class BridgeDashboardForm : Form
             return;
         }
         var existing = _allowedTargets.Text
-            .Split(['\r', '\n', ';'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Split(['\r', '\n', ';'], StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).Where(t => t.Length > 0)
             .ToList();
         if (!existing.Contains(target, StringComparer.OrdinalIgnoreCase))
             existing.Add(target);

@@ -105,7 +105,7 @@ internal sealed class BridgeSettings
 
         var allowedTargets = Environment.GetEnvironmentVariable("VALDERIA_PRINTBRIDGE_ALLOWED_TARGETS");
         if (!string.IsNullOrWhiteSpace(allowedTargets))
-            AllowedTargets = allowedTargets.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
+            AllowedTargets = allowedTargets.Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
     }
 
     private static string ReadEnvironment(string name, string fallback)
