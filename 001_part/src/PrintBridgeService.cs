@@ -20,6 +20,7 @@ internal sealed class PrintBridgeService
     private string? _token;
     private string _loggedInUserName = string.Empty;
     private string _lastError = string.Empty;
+    private string _warning = string.Empty;
 
     public PrintBridgeService(BridgeSettings settings, Action<string> log, Action<string> setStatus)
     {
@@ -87,17 +88,12 @@ internal sealed class PrintBridgeService
     {
         if (_token == null) await SignInAsync(cancellationToken);
 
-        foreach (var record in _ledger.GetUnconfirmed(_settings.ClaimBatchSize))
-        {
-            _log($"Re-sending confirmation of job {record.JobId} ({record.Target}).");
-            await ConfirmAsync(record.JobId, cancellationToken);
-        }
-
         var unconfirmed = _ledger.GetUnconfirmedSummary();
         var warning = unconfirmed.OldestPrintedAt < DateTime.UtcNow.AddHours(-_settings.UnconfirmedLedgerWarningHours)
             ? $"Confirm pending: {unconfirmed.Count} printed job(s) unconfirmed since {unconfirmed.OldestPrintedAt:yyyy-MM-dd HH:mm} UTC"
             : string.Empty;
-        if (warning.Length > 0) _log(warning);
+        if (warning.Length > 0 && warning != _warning) _log(warning);
+        _warning = warning;
         await ReportStatusAsync("Running", warning, cancellationToken);
 
         var jobs = Read<List<PrintJobDto>>(await SendAsync($"api/print-jobs/claim?outletId={_settings.OutletId}&take={_settings.ClaimBatchSize}",
@@ -134,6 +130,12 @@ internal sealed class PrintBridgeService
                 _log($"Job {job.Id} {job.PrintType} {job.ReferenceNumber} {(_settings.DryRun ? "spooled" : "printed")} to '{target}'.");
             }
             await ConfirmAsync(job.Id, cancellationToken);
+        }
+
+        foreach (var record in _ledger.GetUnconfirmed(_settings.ClaimBatchSize))
+        {
+            _log($"Re-sending confirmation of job {record.JobId} ({record.Target}).");
+            await ConfirmAsync(record.JobId, cancellationToken);
         }
 
         var deleted = _ledger.CleanupConfirmed(TimeSpan.FromHours(_settings.PrintedLedgerRetentionHours), _settings.PrintedLedgerMaxConfirmedRecords);

@@ -1,0 +1,46 @@
+public class BridgeSettingsTests
+{
+    private static readonly string SettingsPath = Path.Combine(AppContext.BaseDirectory, "bridge-settings.json");
+
+    [Fact]
+    public void Load_clamps_the_numbers_and_applies_the_environment_overrides()
+    {
+        File.WriteAllText(SettingsPath, """{ "ApiBaseUrl": "http://pos.local:5157", "PollSeconds": 1, "ClaimBatchSize": 500, "PrintedLedgerMaxConfirmedRecords": 5, "UnconfirmedLedgerWarningHours": 0 }""");
+        Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_USER", "bridge");
+        Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_PASSWORD", "secret");
+        Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_ALLOWED_TARGETS", " Main-Kitchen ;; Counter1-Receipt ; main-kitchen");
+        try
+        {
+            var settings = BridgeSettings.Load();
+
+            Assert.Equal("http://pos.local:5157/", settings.ApiBaseUrl);
+            Assert.Equal(("bridge", "secret"), (settings.UserName, settings.Password));
+            Assert.Equal(new[] { 2, 100, 100, 1 }, new[] { settings.PollSeconds, settings.ClaimBatchSize, settings.PrintedLedgerMaxConfirmedRecords, settings.UnconfirmedLedgerWarningHours });
+            Assert.Equal(new[] { "Main-Kitchen", "Counter1-Receipt" }, settings.AllowedTargets);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_USER", null);
+            Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_PASSWORD", null);
+            Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_ALLOWED_TARGETS", null);
+        }
+    }
+
+    [Fact]
+    public void Save_writes_what_the_next_load_reads()
+    {
+        File.Delete(SettingsPath);
+        var settings = BridgeSettings.Load(validateCredentials: false);
+        settings.UserName = "bridge";
+        settings.Password = "secret";
+        settings.OutletId = 3;
+        settings.DryRun = false;
+        settings.AllowedTargets = ["Counter1", " counter1 ", "Main-Kitchen"];
+        settings.Save();
+
+        var loaded = BridgeSettings.Load();
+
+        Assert.Equal(("bridge", "secret", 3, false), (loaded.UserName, loaded.Password, loaded.OutletId, loaded.DryRun));
+        Assert.Equal(new[] { "Counter1", "Main-Kitchen" }, loaded.AllowedTargets);
+    }
+}
