@@ -49,17 +49,26 @@ internal sealed class BridgeTrayController : ApplicationContext
     {
         try
         {
+            CommitTypedNumbers(_form);
             _form.ApplyToSettings(_settings);
             _settings.Validate();
             _settings.Save();
         }
         catch (InvalidOperationException ex)
         {
-            _form.SetStatus(ex.Message);
             _form.ShowError(ex.Message);
             return;
         }
         StartBridge();
+    }
+
+    private static void CommitTypedNumbers(Control parent)
+    {
+        foreach (Control child in parent.Controls)
+        {
+            if (child is NumericUpDown box && decimal.TryParse(box.Text, out var typed)) box.Value = Math.Clamp(typed, box.Minimum, box.Maximum);
+            CommitTypedNumbers(child);
+        }
     }
 
     private void StartBridge()
@@ -83,16 +92,17 @@ internal sealed class BridgeTrayController : ApplicationContext
     {
         try
         {
+            CommitTypedNumbers(_form);
             _form.ApplyToSettings(_settings);
             _settings.Validate(allowMissingCredentials: true);
             _settings.Save();
         }
         catch (InvalidOperationException ex)
         {
-            _form.SetStatus(ex.Message);
             _form.ShowError(ex.Message);
             return;
         }
+        _form.SetStatus(_bridge == null ? "Settings saved" : "Running");
         _form.AddLog("Settings saved.");
     }
 
