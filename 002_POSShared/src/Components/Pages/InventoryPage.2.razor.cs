@@ -4,12 +4,13 @@ using Microsoft.AspNetCore.Authorization;
 using MudBlazor;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
-using POS.Shared.ViewModels;
 
 namespace POS.Shared.Components.Pages;
 
 public partial class InventoryPage : ComponentBase
 {
+    protected override Task OnInitializedAsync() => LoadPageAsync();
+
     private async Task LoadPageAsync()
     {
         _isLoading = true;
@@ -65,5 +66,81 @@ public partial class InventoryPage : ComponentBase
         {
             _isLoading = false;
         }
+    }
+
+    private static bool CanViewInventoryTaxSetup(AuthUserDto? user)
+        => user is not null
+            && (user.UserType.Equals("SuperAdmin", StringComparison.OrdinalIgnoreCase)
+                || user.RoleCode.Equals("OWNER", StringComparison.OrdinalIgnoreCase)
+                || user.PermissionCodes.Contains("*", StringComparer.OrdinalIgnoreCase)
+                || user.PermissionCodes.Contains("masters.products.manage", StringComparer.OrdinalIgnoreCase)
+                || user.PermissionCodes.Contains("masters.manage", StringComparer.OrdinalIgnoreCase));
+
+    private static string InventoryItemKey(InventoryProductDto item)
+        => $"{item.ProductId}:{item.ProductVariantId ?? 0}";
+
+    private InventoryProductDto? FindInventoryItem(string? key)
+        => _overview.Products.FirstOrDefault(item => InventoryItemKey(item) == key);
+
+    private void SyncTaxEdits()
+    {
+        _taxEdits.Clear();
+        foreach (var item in _overview.Products)
+        {
+            _taxEdits[InventoryItemKey(item)] = new InventoryTaxMappingDto
+            {
+                ProductId = item.ProductId,
+                HsnCode = item.HsnCode,
+                TaxRate = item.TaxRate,
+                GstType = item.GstType
+            };
+        }
+    }
+
+    private void PruneSelection()
+    {
+        if (FindInventoryItem(_selectedItemKey) is null)
+        {
+            _selectedItemKey = null;
+            _adjustment.ProductId = 0;
+            _adjustment.ProductVariantId = null;
+        }
+
+        if (FindInventoryItem(_ledgerItemKey) is null)
+        {
+            _ledgerItemKey = null;
+            _ledger = [];
+        }
+    }
+
+    private void SelectInventoryItem(string key)
+    {
+        var item = FindInventoryItem(key);
+        if (item is null) return;
+        _selectedItemKey = key;
+        _adjustment.ProductId = item.ProductId;
+        _adjustment.ProductVariantId = item.ProductVariantId;
+    }
+
+    private async Task LoadLedgerAsync()
+    {
+        var item = FindInventoryItem(_ledgerItemKey);
+        if (item is null)
+        {
+            _ledger = [];
+            return;
+        }
+
+        var ledger = await InventoryApiClient.GetLedgerAsync(new StockLedgerFilterDto
+        {
+            ProductId = item.ProductId,
+            ProductVariantId = item.ProductVariantId,
+            OutletId = _ledgerOutletId,
+            FromDate = _ledgerFromDate,
+            ToDate = _ledgerToDate,
+            Take = 100
+        });
+        _errorMessage ??= ledger.ErrorMessage;
+        _ledger = ledger.Data ?? [];
     }
 }

@@ -5,11 +5,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
-using POS.Shared.Data;
-using POS.Shared.Data.Entities;
-using POS.Shared.Accounting.Services;
-using POS.Shared.Infrastructure.Services;
-using POS.Shared.Inventory.Services;
+using POS.Shared.Dtos;
+using POS.Shared.Services;
 
 namespace POS.Shared.Components.Pages;
 
@@ -47,6 +44,20 @@ public partial class InventoryPage : ComponentBase
     private const string HighPriority = "High";
     private const string WatchPriority = "Watch";
 
+    [Inject] private IClientAuthService AuthService { get; set; } = null!;
+    [Inject] private OwnerAdminApiClient OwnerAdminApiClient { get; set; } = null!;
+    [Inject] private InventoryApiClient InventoryApiClient { get; set; } = null!;
+
+    private List<OutletDto> _outlets = [];
+    private InventoryAdjustmentDto _adjustment = new();
+    private InventoryOverviewDto _overview = new();
+    private List<ApprovalRuleDto> _approvalRules = [];
+    private List<TaxRuleDto> _taxRules = [];
+    private List<InventoryAuditLogDto> _auditLogs = [];
+    private List<StockLedgerLineDto> _ledger = [];
+    private readonly Dictionary<string, InventoryTaxMappingDto> _taxEdits = [];
+    private string? _selectedItemKey;
+    private string? _ledgerItemKey;
     private string? _errorMessage;
     private int _bulkTaxRuleId;
     private int? _ledgerOutletId;
