@@ -1,4 +1,3 @@
-using Microsoft.AspNetCore.Routing;
 using POS.Web;
 using POS.Web.Components;
 
@@ -7,7 +6,6 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddRazorComponents()
     .AddInteractiveServerComponents();
 builder.Services.AddPosWeb(builder.Configuration);
-builder.Services.Configure<RouteOptions>(options => options.SuppressCheckForUnhandledSecurityMetadata = true);
 
 var app = builder.Build();
 
@@ -17,6 +15,7 @@ app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>()
     .AddInteractiveServerRenderMode()
-    .AddAdditionalAssemblies(typeof(POS.Shared.Components.Layout.AuthLayout).Assembly);
+    .AddAdditionalAssemblies(typeof(POS.Shared.Components.Layout.AuthLayout).Assembly)
+    .AllowAnonymous(); // the session lives in the browser: AuthorizeRouteView checks [Authorize] pages once the circuit is interactive
 
 app.Run();

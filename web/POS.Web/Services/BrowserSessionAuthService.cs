@@ -102,8 +102,8 @@ public sealed class BrowserSessionAuthService(AuthApiClient authApi, IJSRuntime 
         var claims = new List<Claim>
         {
             new(ClaimTypes.NameIdentifier, user.UserId.ToString()),
-            new(ClaimTypes.Name, user.DisplayName ?? string.Empty),
-            new("user_type", user.UserType ?? string.Empty)
+            new(ClaimTypes.Name, user.DisplayName),
+            new("user_type", user.UserType)
         };
         claims.AddRange(new[] { user.RoleCode, user.UserType }
             .Where(role => !string.IsNullOrWhiteSpace(role))

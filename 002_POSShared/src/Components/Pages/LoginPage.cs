@@ -2033,7 +2033,7 @@ public class LoginPage : ComponentBase
 
         var candidate = ReturnUrl.Trim();
 
-        if (Uri.TryCreate(candidate, UriKind.Absolute, out var absolute))
+        if (Uri.TryCreate(candidate, UriKind.Absolute, out var absolute) && !absolute.IsFile)
         {
             var baseUri = new Uri(Navigation.BaseUri);
 
