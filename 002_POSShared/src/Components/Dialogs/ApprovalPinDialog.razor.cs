@@ -87,6 +87,7 @@ namespace POS.Shared.Components.Dialogs
                     stack.AddComponentParameter(31, "Margin", Margin.Dense);
                     stack.AddComponentParameter(32, "FullWidth", true);
                     stack.AddComponentParameter(33, "MaxLength", 12);
+                    stack.AddComponentParameter(51, "Immediate", true);
                     stack.AddComponentParameter(34, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
                     stack.AddComponentParameter(35, "Value", Pin);
                     stack.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, __value => Pin = __value));

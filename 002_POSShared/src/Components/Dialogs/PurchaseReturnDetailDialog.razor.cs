@@ -42,7 +42,7 @@ public partial class PurchaseReturnDetailDialog
         sb.Append(PrintBox("Items", PurchaseReturn.ItemCount.ToString()));
         sb.Append(PrintBox("Quantity", PurchaseReturn.Lines.Sum(line => line.QuantityReturned).ToString()));
         sb.Append(PrintBox("Return Amount", CurrencyDisplay.Format(PurchaseReturn.TotalAmount)));
-        sb.Append("</div></section>");
+        sb.Append("</section>");
         sb.Append("<section class=\"doc-section\"><h2>Returned Items</h2><table><thead><tr><th>Item</th><th>Qty Returned</th><th>Unit Cost</th><th>Total</th></tr></thead><tbody>");
         foreach (var line in PurchaseReturn.Lines)
         {
