@@ -29,7 +29,7 @@ public partial class PosStore
     public List<OutletDto> OutletList(StoreUser user)
     {
         var outlets = OutletsOf(user);
-        foreach (var outlet in outlets) outlet.TableCount = DiningTables.Count(t => t.OutletId == outlet.Id && t.IsActive);
+        foreach (var outlet in outlets) OutletFigures(outlet);
         return outlets;
     }
 
@@ -108,12 +108,15 @@ public partial class PosStore
         if (rule is null) ApprovalRules.Add(rule = Own(new ApprovalRuleDto { Id = NextId<ApprovalRuleDto>() }, TenantOf(user)));
         rule.OutletId = outletId;
         rule.ActionCode = actionCode;
-        rule.ActionName = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(actionCode.Replace('_', ' ').Replace('.', ' ').ToLowerInvariant());
+        rule.ActionName = ActionName(actionCode);
         rule.ApproverRoleCode = role.Code;
         rule.ApproverRoleName = role.Name;
         rule.IsActive = request.IsActive;
         return rule;
     }
+
+    public static string ActionName(string code)
+        => CultureInfo.InvariantCulture.TextInfo.ToTitleCase(code.Trim().Replace('_', ' ').Replace('.', ' ').ToLowerInvariant());
 
     public List<ClientTenantDto> ClientList(StoreUser user)
         => Clients.Where(c => Sees(user, c.Id)).OrderBy(c => c.Name).Select(client =>
@@ -149,6 +152,7 @@ public partial class PosStore
             client.LatestInvoiceNumber = invoice?.InvoiceNumber ?? string.Empty;
             client.LatestInvoiceOutletName = invoice?.OutletName ?? string.Empty;
             client.LatestInvoiceAt = invoice?.InvoiceDate;
+            ClientActivity(client, outlets);
             return client;
         }).ToList();
 }

@@ -15,7 +15,7 @@ public partial class PosStore
 
     public PrintRouteDto? ResolvePrintRoute(int outletId, string printType, string serviceMode = "", string counterName = "", IReadOnlyCollection<int>? categoryIds = null)
         => PrintRoutes
-            .Where(r => r.IsActive && (r.OutletId is null || r.OutletId == outletId)
+            .Where(r => r.IsActive && (r.OutletId == outletId || (r.OutletId is null && _owners.GetValueOrDefault(r) == Outlets.FirstOrDefault(o => o.Id == outletId)?.ClientTenantId))
                         && r.PrintType.Equals(printType, StringComparison.OrdinalIgnoreCase)
                         && (r.ServiceMode.Equals("All", StringComparison.OrdinalIgnoreCase) || r.ServiceMode.Equals(serviceMode, StringComparison.OrdinalIgnoreCase))
                         && (r.CounterName.Length == 0 || r.CounterName.Equals(counterName, StringComparison.OrdinalIgnoreCase))

@@ -185,10 +185,7 @@ public partial class PosStore
                 var cost = g.Sum(x => x.Sign * x.Line.Item.Quantity * x.Line.UnitCost);
                 return new ProfitLossCategoryDto { CategoryName = g.Key, NetRevenue = revenue, CostOfGoodsSold = cost, GrossProfit = revenue - cost, MarginPercent = Percent(revenue - cost, revenue) };
             }).OrderByDescending(c => c.GrossProfit).ToList(),
-            OperatingExpenses = expenses.GroupBy(e => e.Category).Select(g => new ProfitLossExpenseCategoryDto
-            {
-                Category = g.Key, Amount = g.Sum(e => e.Amount), TaxAmount = g.Sum(e => e.TaxAmount), TotalAmount = g.Sum(e => e.TotalAmount), Count = g.Count()
-            }).OrderByDescending(e => e.TotalAmount).ToList()
+            OperatingExpenses = ExpenseCategories<ProfitLossExpenseCategoryDto>(expenses)
         };
     }
 }

@@ -58,13 +58,14 @@ public partial class PosStore
                ?? throw new ApiProblemException($"Table {tableCode} was not found.", 404, "Not found");
     }
 
-    public TableOrderDto OpenTableOrder(StoreUser user, string tableCode, int? outletId)
+    public TableOrderDto OpenTableOrder(StoreUser user, string tableCode, int? outletId) => OrderAt(Table(user, tableCode, outletId));
+
+    public TableOrderDto OrderAt(AdminDiningTableDto table)
     {
-        var table = Table(user, tableCode, outletId);
         var order = TableOrders.FirstOrDefault(o => o.DiningTableId == table.Id);
         if (order is null)
         {
-            var outlet = Outlet(user, table.OutletId);
+            var outlet = Outlets.First(o => o.Id == table.OutletId);
             order = new TableOrderDto
             {
                 Id = NextId<TableOrderDto>(), DiningTableId = table.Id, OutletId = outlet.Id, OutletName = outlet.Name,
@@ -104,6 +105,7 @@ public partial class PosStore
     public void CloseTableOrder(StoreUser user, string tableCode, int? outletId)
     {
         var table = Table(user, tableCode, outletId);
+        CloseExternalOrders(table.Id);
         TableOrders.RemoveAll(o => o.DiningTableId == table.Id);
     }
 

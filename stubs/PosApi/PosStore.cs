@@ -24,6 +24,8 @@ public sealed class SeedOptions
     public string PhoneNumber { get; set; } = string.Empty;
     public string Email { get; set; } = string.Empty;
     public string Password { get; set; } = string.Empty;
+    public string SuperAdminUserName { get; set; } = string.Empty;
+    public string SuperAdminPassword { get; set; } = string.Empty;
 }
 
 public sealed class StoreUser
@@ -107,6 +109,15 @@ public partial class PosStore
         client.OwnerDisplayName = owner.DisplayName;
         client.OwnerIsActive = true;
         client.OwnerLinkedAt = now;
+        if (seed.SuperAdminPassword.Length > 0)
+        {
+            Roles.Add(new StoreRole { Id = NextId<StoreRole>(), Code = "SUPER_ADMIN", Name = "Platform administrator", PermissionCodes = ["*"] });
+            Users.Add(new StoreUser
+            {
+                Id = NextId<StoreUser>(), UserName = seed.SuperAdminUserName, DisplayName = "Platform administrator", Password = seed.SuperAdminPassword,
+                RoleCode = "SUPER_ADMIN", UserType = "SuperAdmin"
+            });
+        }
     }
 
     public int NextId<T>() => _ids[typeof(T)] = _ids.GetValueOrDefault(typeof(T)) + 1;
@@ -200,7 +211,10 @@ public partial class PosStore
         var (prefix, dateToken, number, padding) = kot
             ? (series.KotPrefix, series.KotDateToken, series.NextKotNumber++, series.KotPadding)
             : (series.InvoicePrefix, series.InvoiceDateToken, series.NextInvoiceNumber++, series.InvoicePadding);
-        return string.Join("-", new[] { prefix, dateToken.Length > 0 ? now.ToString(dateToken) : string.Empty, number.ToString().PadLeft(padding, '0') }
-            .Where(part => part.Length > 0));
+        return SeriesToken(prefix, dateToken, number, padding, now);
     }
+
+    public static string SeriesToken(string prefix, string dateToken, long number, int padding, DateTime now)
+        => string.Join("-", new[] { prefix, dateToken.Length > 0 ? now.ToString(dateToken) : string.Empty, number.ToString().PadLeft(padding, '0') }
+            .Where(part => part.Length > 0));
 }

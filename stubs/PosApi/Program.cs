@@ -47,6 +47,11 @@ app.MapInventoryEndpoints();
 app.MapOwnerAdminEndpoints();
 app.MapTableEndpoints();
 app.MapPrintJobEndpoints();
+app.MapAdminEndpoints();
+app.MapSubscriptionEndpoints();
+app.MapPurchasingEndpoints();
+app.MapShiftEndpoints();
+app.MapDigitalOrderEndpoints();
 
 app.Run();
 
