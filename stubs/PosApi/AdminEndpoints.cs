@@ -33,7 +33,7 @@ public static class AdminEndpoints
         admin.MapPost("discount-coupons", (DiscountCouponUpsertDto request, HttpContext http, PosStore store) => store.SaveCoupon(http.CurrentUser(), request));
         admin.MapDelete("discount-coupons/{id:int}", (int id, HttpContext http, PosStore store) => Done(() => store.DeleteCoupon(http.CurrentUser(), id)));
         admin.MapPost("discount-coupons/quote", (bool? bestOffer, CouponRedemptionQuoteDto request, HttpContext http, PosStore store)
-            => Results.Json(store.QuoteCoupon(http.CurrentUser(), request, bestOffer ?? false)));
+            => JsonOrNull(store.QuoteCoupon(http.CurrentUser(), request, bestOffer ?? false)));
         admin.MapGet("settings/invoice-series", (HttpContext http, PosStore store) => store.SeriesList(http.CurrentUser()));
         admin.MapPost("settings/invoice-series", (InvoiceSeriesSettingsUpsertDto request, HttpContext http, PosStore store) => store.SaveSeries(http.CurrentUser(), request));
         admin.MapGet("settings/receipt-template", (HttpContext http, PosStore store) => store.ReceiptTemplate(http.CurrentUser()));
@@ -41,7 +41,7 @@ public static class AdminEndpoints
         admin.MapGet("print-routes", (int? outletId, HttpContext http, PosStore store) => store.PrintRoutesOf(http.CurrentUser(), outletId));
         admin.MapGet("print-routes/installed-printers", (HttpContext http, PosStore store) => store.InstalledPrinters(http.CurrentUser()));
         admin.MapGet("print-routes/resolve", (int? outletId, string printType, HttpContext http, PosStore store)
-            => Results.Json(store.ResolvePrintRoute(http.CurrentUser(), outletId, printType)));
+            => JsonOrNull(store.ResolvePrintRoute(http.CurrentUser(), outletId, printType)));
         admin.MapPost("print-routes", (PrintRouteUpsertDto request, HttpContext http, PosStore store) => store.SavePrintRoute(http.CurrentUser(), request));
         admin.MapDelete("print-routes/{id:int}", (int id, HttpContext http, PosStore store) => Done(() => store.DeletePrintRoute(http.CurrentUser(), id)));
         admin.MapGet("permissions", (HttpContext http, PosStore store) => store.Permissions(http.CurrentUser()));
@@ -57,6 +57,8 @@ public static class AdminEndpoints
         admin.MapGet("approval-audit", (int? take, int? outletId, string? actionCode, bool? isApproved, DateTime? fromDate, DateTime? toDate, HttpContext http, PosStore store)
             => store.ApprovalAuditOf(http.CurrentUser(), take ?? 100, outletId, actionCode, isApproved, fromDate, toDate));
     }
+
+    private static IResult JsonOrNull(object? value) => value is null ? Results.Text("null", "application/json") : Results.Json(value);
 
     public static IResult Done(Action action)
     {
