@@ -108,7 +108,7 @@ public partial class PosStore
         var plan = Plans().FirstOrDefault(p => p.Code == code);
         if (plan is null)
         {
-            var trial = Plans().First();
+            var trial = Plans().First(p => p.Code == new ClientTenantDto().SubscriptionPlanCode);
             SubscriptionPlans.Add(plan = new SubscriptionPlanDto
             {
                 Id = NextId<SubscriptionPlanDto>(), Code = code, Name = ActionName(code), BillingCycle = request.BillingCycle.Trim(), Currency = request.Currency.Trim(),
