@@ -55,7 +55,7 @@ public partial class PosStore
                 LastSoldAt = lastSold, LastReceivedAt = lastReceived, DaysSinceLastSale = days,
                 QuantitySold30Days = sales.Where(l => l.CreatedAt >= now.AddDays(-30)).Sum(l => l.OutQuantity),
                 QuantitySold90Days = sales.Where(l => l.CreatedAt >= now.AddDays(-90)).Sum(l => l.OutQuantity),
-                Bucket = days <= 30 ? "0-30 days" : days <= 60 ? "31-60 days" : days <= 90 ? "61-90 days" : "90+ days",
+                Bucket = days <= 30 ? "Fresh" : days <= 60 ? "Watch" : days <= 90 ? "Slow" : "Dormant",
                 Recommendation = days > 90 ? "Dormant: clear with an offer or return to the supplier." : days > 30 ? "Slow moving: hold reorders." : "Moving: keep stocked."
             };
         }).ToList();
@@ -84,7 +84,7 @@ public partial class PosStore
                 {
                     ProductId = x.Unit.Product.Id, ProductVariantId = x.Unit.Variant?.Id, DisplayName = DisplayName(x.Unit.Product, x.Unit.Variant),
                     CategoryName = x.Unit.Product.CategoryName, SupplierId = supplier?.Id, SupplierName = supplier?.Name ?? "No supplier yet", Quantity = x.Unit.Quantity,
-                    ReorderLevel = x.Level, SuggestedQuantity = suggested, EstimatedPurchaseCost = suggested * x.Unit.Cost, Priority = x.Unit.Quantity <= 0 ? "Urgent" : "Normal"
+                    ReorderLevel = x.Level, SuggestedQuantity = suggested, EstimatedPurchaseCost = suggested * x.Unit.Cost, Priority = x.Unit.Quantity <= 0 ? "Urgent" : x.Unit.Quantity * 2 <= x.Level ? "High" : "Watch"
                 };
             }).OrderByDescending(r => r.Priority == "Urgent").ThenBy(r => r.DisplayName).ToList();
         return new InventoryReorderReportDto

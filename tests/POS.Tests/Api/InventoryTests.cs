@@ -16,6 +16,6 @@ public class InventoryTests
 
         var row = valuation.Data!.Rows.Single(r => r.ProductId == product.Id);
         Assert.Equal((800m, 1200m, 400m), (row.CostValue, row.RetailValue, row.PotentialMargin));
-        Assert.Equal("0-30 days", ageing.Data!.Rows.Single(r => r.ProductId == product.Id).Bucket);
+        Assert.Equal("Fresh", ageing.Data!.Rows.Single(r => r.ProductId == product.Id).Bucket);
     }
 }
