@@ -30,6 +30,7 @@ public partial class InventoryPage : ComponentBase
             var approvalRules = await OwnerAdminApiClient.GetApprovalRulesAsync();
             _approvalRules = approvalRules.Data ?? [];
 
+            _canViewTaxSetup = CanViewInventoryTaxSetup(currentUser);
             if (CanViewInventoryTaxSetup(currentUser))
             {
                 var rules = await OwnerAdminApiClient.GetTaxRulesAsync();
@@ -142,5 +143,157 @@ public partial class InventoryPage : ComponentBase
         });
         _errorMessage ??= ledger.ErrorMessage;
         _ledger = ledger.Data ?? [];
+    }
+
+    private IEnumerable<InventoryProductDto> FilteredItems
+        => _overview.Products.Where(item => MatchesStockFilter(item)
+            && (string.IsNullOrWhiteSpace(_search)
+                || item.DisplayName.Contains(_search, StringComparison.OrdinalIgnoreCase)
+                || item.CategoryName.Contains(_search, StringComparison.OrdinalIgnoreCase)
+                || item.HsnCode.Contains(_search, StringComparison.OrdinalIgnoreCase)));
+
+    private IEnumerable<InventoryProductDto> HsnItems => FilteredItems.DistinctBy(item => item.ProductId);
+
+    private IEnumerable<InventoryAgeingRowDto> AgeingRows
+        => (_ageing?.Rows ?? []).Where(row => _bucketFilter == AllBuckets || row.Bucket == _bucketFilter);
+
+    private IEnumerable<InventoryReorderRowDto> ReorderRows
+        => (_reorder?.Rows ?? []).Where(row => (_priorityFilter == AllPriorities || row.Priority == _priorityFilter)
+            && (_supplierFilter == AllSuppliers || row.SupplierName == _supplierFilter));
+
+    private bool MatchesStockFilter(InventoryProductDto item) => _stockFilter switch
+    {
+        UnmappedHsnFilter => string.IsNullOrWhiteSpace(item.HsnCode),
+        AvailableFilter => item.IsActive && item.Quantity > 0,
+        LowInventoryFilter => item.Quantity > 0 && item.Quantity <= item.ReorderLevel,
+        OutOfStockFilter => item.Quantity <= 0,
+        NearExpiryFilter => ExpiryOf(item) is { } expiry && expiry > DateTime.UtcNow && expiry <= DateTime.UtcNow.AddDays(NearExpiryDays),
+        ExpiredFilter => ExpiryOf(item) <= DateTime.UtcNow,
+        InactiveFilter => !item.IsActive,
+        _ => true
+    };
+
+    private DateTime? ExpiryOf(InventoryProductDto item)
+        => _ageing?.Rows.FirstOrDefault(row => row.ProductId == item.ProductId && row.ProductVariantId == item.ProductVariantId)
+            is { ExpiryAlertDays: > 0, LastReceivedAt: { } received } row
+            ? received.AddDays(row.ExpiryAlertDays)
+            : null;
+
+    private async Task SetStockFilterAsync(string filter)
+    {
+        _stockFilter = filter;
+        if (filter is NearExpiryFilter or ExpiredFilter && _ageing is null) await LoadAgeingAsync();
+    }
+
+    private async Task LoadAgeingAsync()
+    {
+        var ageing = await InventoryApiClient.GetAgeingAsync();
+        _errorMessage ??= ageing.ErrorMessage;
+        _ageing = ageing.Data ?? new InventoryAgeingReportDto();
+    }
+
+    private async Task LoadReportsAsync()
+    {
+        var valuation = await InventoryApiClient.GetValuationAsync();
+        var reorder = await InventoryApiClient.GetReorderSuggestionsAsync();
+        _errorMessage ??= valuation.ErrorMessage ?? reorder.ErrorMessage;
+        _valuation = valuation.Data ?? new InventoryValuationDto();
+        _reorder = reorder.Data ?? new InventoryReorderReportDto();
+    }
+
+    private async Task ReloadAsync()
+    {
+        await LoadPageAsync();
+        await LoadLedgerAsync();
+        if (_ageing is not null) await LoadAgeingAsync();
+    }
+
+    private async Task SelectAdjustmentItemAsync(string key)
+    {
+        SelectInventoryItem(key);
+        _ledgerItemKey = key;
+        await LoadLedgerAsync();
+    }
+
+    private async Task AdjustItemAsync(InventoryProductDto item)
+    {
+        await SelectAdjustmentItemAsync(InventoryItemKey(item));
+        await _tabs!.ActivatePanelAsync(InventoryAdjustmentsTab);
+    }
+
+    private async Task SaveAdjustmentAsync()
+    {
+        _isSaving = true;
+        var result = await InventoryApiClient.AdjustStockAsync(_adjustment);
+        _isSaving = false;
+        if (!result.IsSuccess)
+        {
+            Snackbar.Add(result.ErrorMessage!, Severity.Error);
+            return;
+        }
+
+        Snackbar.Add("Stock adjusted.", Severity.Success);
+        _adjustment.Quantity = 0;
+        _adjustment.Reason = string.Empty;
+        await ReloadAsync();
+    }
+
+    private async Task ToggleAvailabilityAsync(InventoryProductDto item)
+    {
+        _savingAvailabilityKey = InventoryItemKey(item);
+        var result = await InventoryApiClient.SetAvailabilityAsync(new InventoryAvailabilityDto
+        {
+            ProductId = item.ProductId,
+            ProductVariantId = item.ProductVariantId,
+            IsActive = !item.IsActive
+        });
+        _savingAvailabilityKey = null;
+        if (!result.IsSuccess) Snackbar.Add(result.ErrorMessage!, Severity.Error);
+        await ReloadAsync();
+    }
+
+    private TaxRuleDto? TaxRuleOf(InventoryTaxMappingDto edit)
+        => _taxRules.FirstOrDefault(rule => rule.GstPercent == edit.TaxRate && rule.GstType == edit.GstType);
+
+    private void ApplyTaxRule(InventoryTaxMappingDto edit, int ruleId)
+    {
+        var rule = _taxRules.First(rule => rule.Id == ruleId);
+        edit.TaxRate = rule.GstPercent;
+        edit.GstType = rule.GstType;
+        edit.CessRate = rule.CessPercent;
+    }
+
+    private async Task SaveTaxMappingAsync(InventoryProductDto item)
+    {
+        _savingTaxKey = InventoryItemKey(item);
+        var result = await InventoryApiClient.MapTaxAsync(_taxEdits[_savingTaxKey]);
+        _savingTaxKey = null;
+        if (!result.IsSuccess)
+        {
+            Snackbar.Add(result.ErrorMessage!, Severity.Error);
+            return;
+        }
+
+        Snackbar.Add($"{item.DisplayName} mapped.", Severity.Success);
+        await ReloadAsync();
+    }
+
+    private async Task ApplyBulkTaxRuleAsync()
+    {
+        _isBulkSaving = true;
+        foreach (var item in HsnItems.ToList())
+        {
+            var edit = _taxEdits[InventoryItemKey(item)];
+            ApplyTaxRule(edit, _bulkTaxRuleId);
+            var result = await InventoryApiClient.MapTaxAsync(edit);
+            if (!result.IsSuccess)
+            {
+                Snackbar.Add(result.ErrorMessage!, Severity.Error);
+                break;
+            }
+        }
+
+        _isBulkSaving = false;
+        await ReloadAsync();
     }
 }

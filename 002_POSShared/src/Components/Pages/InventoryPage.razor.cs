@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
 
@@ -68,4 +69,22 @@ public partial class InventoryPage : ComponentBase
     private string? _savingAvailabilityKey;
     private bool _isLoading;
     private bool _isBulkSaving;
+
+    private const int NearExpiryDays = 7;
+    private static readonly string[] StockFilters = [AllItemsFilter, UnmappedHsnFilter, AvailableFilter, LowInventoryFilter, OutOfStockFilter, NearExpiryFilter, ExpiredFilter, InactiveFilter];
+    private static readonly string[] Buckets = [AllBuckets, FreshBucket, WatchBucket, SlowBucket, DormantBucket];
+    private static readonly string[] Priorities = [AllPriorities, UrgentPriority, HighPriority, WatchPriority];
+
+    [Inject] private ISnackbar Snackbar { get; set; } = null!;
+
+    private MudTabs? _tabs;
+    private bool _canViewTaxSetup;
+    private string _stockFilter = AllItemsFilter;
+    private string? _search;
+    private InventoryAgeingReportDto? _ageing;
+    private string _bucketFilter = AllBuckets;
+    private InventoryValuationDto? _valuation;
+    private InventoryReorderReportDto? _reorder;
+    private string _priorityFilter = AllPriorities;
+    private string _supplierFilter = AllSuppliers;
 }
