@@ -1,5 +1,8 @@
 using POS.Shared.Dtos;
+using System.Diagnostics;
+using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 
@@ -7,7 +10,39 @@ internal static class BridgeTestSupport
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
 
-    public static readonly string ApiBaseUrl = (Environment.GetEnvironmentVariable("POS_API_URL") ?? "http://localhost:5157").TrimEnd('/') + "/";
+    public static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("POS_API_URL") is { Length: > 0 } url
+        ? url.TrimEnd('/') + "/"
+        : StartStandIn();
+
+    // Runs the built POS API stand-in (stubs/PosApi) on a free local port for this test run.
+    private static string StartStandIn()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        listener.Stop();
+
+        var binFolder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent!; // tests/PrintBridge.Tests/bin/<Configuration>
+        var standIn = Path.Combine(binFolder.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "PosApi", "bin", binFolder.Name, "net10.0");
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"PosApi.dll --urls {url}") { WorkingDirectory = standIn, UseShellExecute = false })!;
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => process.Kill();
+
+        using var http = new HttpClient();
+        for (var attempt = 0; attempt < 120; attempt++)
+        {
+            try
+            {
+                http.GetAsync(url + "api/auth/me").GetAwaiter().GetResult().Dispose();
+                return url;
+            }
+            catch (HttpRequestException)
+            {
+                Thread.Sleep(250);
+            }
+        }
+
+        throw new InvalidOperationException($"The POS API stand-in did not start in {standIn}.");
+    }
 
     public static BridgeSettings Settings(string defaultPrinter = "Counter1") => new()
     {
