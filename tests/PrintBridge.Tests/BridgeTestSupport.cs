@@ -25,7 +25,7 @@ internal static class BridgeTestSupport
         var binFolder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent!; // tests/PrintBridge.Tests/bin/<Configuration>
         var standIn = Path.Combine(binFolder.Parent!.Parent!.Parent!.Parent!.FullName, "stubs", "PosApi", "bin", binFolder.Name, "net10.0");
         var process = Process.Start(new ProcessStartInfo("dotnet", $"PosApi.dll --urls {url}") { WorkingDirectory = standIn, UseShellExecute = false })!;
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => process.Kill();
+        AppDomain.CurrentDomain.DomainUnload += (_, _) => process.Kill(); // xunit runs the tests in their own AppDomain
 
         using var http = new HttpClient();
         for (var attempt = 0; attempt < 120; attempt++)
