@@ -6,7 +6,7 @@ namespace POS.Shared.Components.Layout
 {
     public class AuthLayout : LayoutComponentBase
     {
-        private readonly MudTheme _theme = new MudTheme()
+        internal static readonly MudTheme _theme = new MudTheme()
         {
             PaletteLight = new PaletteLight
             {

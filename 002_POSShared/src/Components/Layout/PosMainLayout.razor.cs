@@ -20,24 +20,6 @@ public class PosMainLayout : LayoutComponentBase
         ("/captain", "Captain")
     ];
 
-    private readonly MudTheme _theme = new MudTheme()
-    {
-        PaletteLight = new PaletteLight
-        {
-            Primary = "#14532d",
-            Secondary = "#0f766e",
-            Tertiary = "#ea580c",
-            Background = "#f5f5f4",
-            Surface = "#ffffff",
-            Success = "#15803d",
-            Warning = "#c2410c"
-        },
-        LayoutProperties = new LayoutProperties
-        {
-            DefaultBorderRadius = "16px"
-        }
-    };
-
     [Inject] private IClientAuthService AuthService { get; set; } = null!;
     [Inject] private NavigationManager Navigation { get; set; } = null!;
 
@@ -50,7 +32,7 @@ public class PosMainLayout : LayoutComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudThemeProvider>(0);
-        builder.AddComponentParameter(1, "Theme", _theme);
+        builder.AddComponentParameter(1, "Theme", AuthLayout._theme);
         builder.CloseComponent();
         builder.OpenComponent<MudDialogProvider>(2);
         builder.CloseComponent();
