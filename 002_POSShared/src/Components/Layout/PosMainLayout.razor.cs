@@ -26,7 +26,7 @@ public class PosMainLayout : LayoutComponentBase
     private async Task SignOutAsync()
     {
         await AuthService.LogoutAsync();
-        Navigation.NavigateTo("/login");
+        Navigation.NavigateTo("/login", forceLoad: true);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
