@@ -52,6 +52,7 @@ app.MapSubscriptionEndpoints();
 app.MapPurchasingEndpoints();
 app.MapShiftEndpoints();
 app.MapDigitalOrderEndpoints();
+app.MapOutletHubEndpoints();
 
 app.Run();
 

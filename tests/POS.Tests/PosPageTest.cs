@@ -19,12 +19,18 @@ public abstract class PosPageTest : BunitContext, IAsyncLifetime
     public const string OwnerUserName = "owner";
     public const string OwnerPassword = "Owner@123";
 
-    protected PosPageTest()
+    protected PosPageTest() : this([])
+    {
+    }
+
+    /// <param name="settings">Further host settings, as POS.Web's appsettings.json or command line would give them.</param>
+    protected PosPageTest(IEnumerable<KeyValuePair<string, string?>> settings)
     {
         Api = new WebApplicationFactory<PosStore>();
         JSInterop.Mode = JSRuntimeMode.Loose;
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["PosApi:BaseAddress"] = Api.Server.BaseAddress.ToString() })
+            .AddInMemoryCollection(settings)
             .Build();
         Services.AddPosWeb(configuration);
         Services.AddHttpClient("POS.Api").ConfigurePrimaryHttpMessageHandler(() => Api.Server.CreateHandler());

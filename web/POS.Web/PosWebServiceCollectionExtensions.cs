@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Server.Circuits;
 using MudBlazor.Services;
 using POS.Shared.Services;
 using POS.Web.Services;
@@ -10,10 +11,12 @@ public static class PosWebServiceCollectionExtensions
     public static IServiceCollection AddPosWeb(this IServiceCollection services, IConfiguration configuration)
     {
         var apiBaseAddress = new Uri((configuration["PosApi:BaseAddress"] ?? "http://localhost:5157/").TrimEnd('/') + "/");
+        var hubAddresses = configuration.GetSection("OutletHub:Addresses").Get<string[]>() ?? [];
 
         services.AddMudServices();
         services.AddPosSharedServices();
-        services.AddHttpClient("POS.Api", client => client.BaseAddress = apiBaseAddress);
+        services.AddHttpClient("POS.Api", client => client.BaseAddress = apiBaseAddress)
+            .AddHttpMessageHandler(() => new OutletHubRoutingHandler(apiBaseAddress));
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("POS.Api"));
 
         services.AddScoped<BrowserSessionAuthService>();
@@ -22,8 +25,9 @@ public static class PosWebServiceCollectionExtensions
         services.AddCascadingAuthenticationState();
         services.AddAuthorizationCore();
 
-        services.AddSingleton<IAppShellProfile, BrowserAppShellProfile>();
-        services.AddScoped<IOutletConnectivityService>(_ => new CloudOnlyOutletConnectivityService(apiBaseAddress));
+        services.AddSingleton<IAppShellProfile>(new BrowserAppShellProfile(hubAddresses.Length > 0));
+        services.AddScoped<IOutletConnectivityService>(sp => new OutletHubConnectivityService(sp.GetRequiredService<IHttpClientFactory>(), apiBaseAddress, hubAddresses));
+        services.AddScoped<CircuitHandler, OutletHubRoutingHandler.CircuitActivity>();
 
         return services;
     }
