@@ -210,6 +210,7 @@ public partial class ProductBulkImportDialog
                 SpecialPrice = row.SpecialPrice,
                     TaxRate = row.TaxRate,
                     CessRate = row.CessRate,
+                    SalesCommissionPercent = row.SalesCommissionPercent,
                     TrackStock = row.TrackStock,
                     StockQuantity = row.StockQuantity,
                     ReorderLevel = row.ReorderLevel,

@@ -74,6 +74,10 @@ public partial class CustomersPage
         {
             Snackbar.Add("Unable to save customer because the POS API is not reachable.", Severity.Warning);
         }
+        catch (InvalidOperationException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Error);
+        }
     }
 
     private async Task DeleteAsync(int id)
@@ -87,6 +91,10 @@ public partial class CustomersPage
         catch (HttpRequestException)
         {
             Snackbar.Add("Unable to delete customer because the POS API is not reachable.", Severity.Warning);
+        }
+        catch (POS.Shared.Exceptions.BusinessRuleException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Error);
         }
     }
 

@@ -1002,7 +1002,7 @@ public class ProductsPage : ComponentBase
 
             if (apiResult.Data.FailedCount > 0)
             {
-                Snackbar.Add($"{apiResult.Data.CreatedCount} product(s) created. {apiResult.Data.FailedCount} row(s) need correction.", Severity.Warning);
+                Snackbar.Add($"{apiResult.Data.CreatedCount} product(s) created. {apiResult.Data.FailedCount} row(s) need correction. {string.Join(" ", apiResult.Data.Rows.Where(row => !row.Success).Select(row => $"Row {row.RowNumber}: {row.Message}"))}", Severity.Warning);
             }
             else
             {
@@ -1057,6 +1057,10 @@ public class ProductsPage : ComponentBase
         catch (HttpRequestException)
         {
             Snackbar.Add("Unable to delete product because the POS API is not reachable.", Severity.Warning);
+        }
+        catch (POS.Shared.Exceptions.BusinessRuleException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Error);
         }
     }
 
