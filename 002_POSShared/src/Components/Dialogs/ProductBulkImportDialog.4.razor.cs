@@ -173,7 +173,6 @@ public partial class ProductBulkImportDialog
         foreach (var row in _rows)
         {
             NormalizeRow(row);
-            ApplyDefaults(row);
         }
 
         _validatedRows.Clear();
