@@ -22,7 +22,7 @@ public partial class PosStore
         Validate(model);
         var name = model.Name?.Trim() ?? string.Empty;
         if (name.Length == 0) throw new ApiProblemException("Category name is required.");
-        var tenantId = TenantOf(user, clientId);
+        var tenantId = TenantOf(user, clientId ?? (model.OutletId is > 0 ? Outlet(user, model.OutletId).ClientTenantId : null));
         var category = id == 0
             ? Own(new CategoryDto { Id = NextId<CategoryDto>() }, tenantId)
             : Find(Categories, user, c => c.Id == id, $"Category {id}");
