@@ -54,7 +54,10 @@ public abstract class CatalogPageTest : PosPageTest
     protected string SnackbarText => string.Join(" | ", Snackbars.FindAll(".mud-snackbar-content-message").Select(e => e.TextContent.Trim()));
 
     protected static IElement Field<T>(IRenderedComponent<T> cut, string label, int index = 0) where T : IComponent
-        => Labelled(cut.FindAll(".mud-input-control"), label).ElementAt(index);
+    {
+        cut.WaitForAssertion(() => Assert.True(Labelled(cut.FindAll(".mud-input-control"), label).Count() > index, $"No field {label}"));
+        return Labelled(cut.FindAll(".mud-input-control"), label).ElementAt(index);
+    }
 
     protected static IElement Field(IElement scope, string label) => Labelled(scope.QuerySelectorAll(".mud-input-control"), label).First();
 
@@ -79,5 +82,8 @@ public abstract class CatalogPageTest : PosPageTest
 
     /// <summary>Clicks the button showing <paramref name="text"/> without waiting for its handler (which may wait on a dialog).</summary>
     protected static void Click<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
-        => cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click();
+    {
+        cut.WaitForAssertion(() => Assert.True(cut.FindAll("button").Count(b => b.TextContent.Trim() == text) > index, $"No button {text}"));
+        cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click();
+    }
 }

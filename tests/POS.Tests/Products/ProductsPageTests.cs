@@ -17,7 +17,7 @@ public class ProductsPageTests : CatalogPageTest
         Assert.Equal("Products6Categories2Variants2Tracked6", string.Concat(cut.Find(".products-hero-metrics-v2").TextContent.Where(c => !char.IsWhiteSpace(c))));
 
         cut.Find("input[placeholder='Search by product name, barcode, or variant']").Input("large");
-        Assert.Equal("Cold Coffee", Names(cut));
+        cut.WaitForAssertion(() => Assert.Equal("Cold Coffee", Names(cut)));
         cut.Find("input[placeholder='Search by product name, barcode, or variant']").Input("");
         Pick(cut, "Category", "Starters");
         cut.WaitForAssertion(() => Assert.Equal("Veg Cutlet, Samosa, Paneer Tikka", Names(cut)));
@@ -92,7 +92,7 @@ public class ProductsPageTests : CatalogPageTest
         var cut = RenderProductsPage();
 
         cut.FindAll(".product-row .product-actions button")[1].Click();
-        Assert.Contains("Delete Masala Chai? This removes the item from catalog", Dialogs.Find(".mud-dialog").TextContent);
+        Dialogs.WaitForAssertion(() => Assert.Contains("Delete Masala Chai? This removes the item from catalog", Dialogs.Find(".mud-dialog").TextContent));
         Click(Dialogs, "Delete Product");
 
         cut.WaitForAssertion(() => Assert.Equal(("", "Product deleted."), (Names(cut), SnackbarText)));
