@@ -11,6 +11,9 @@ namespace POS.Tests.Products;
 /// <summary>Drives the MudBlazor fields of the products and customers pages and their dialogs as a user does: by label.</summary>
 public abstract class CatalogPageTest : PosPageTest
 {
+    /// <summary>How long to wait for the page: API calls and autocomplete searches are slow when the tests run side by side on two cores.</summary>
+    protected static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+
     protected IRenderedComponent<MudPopoverProvider> Popovers { get; private set; } = null!;
     protected IRenderedComponent<MudSnackbarProvider> Snackbars { get; private set; } = null!;
     protected IRenderedComponent<MudDialogProvider> Dialogs { get; private set; } = null!;
@@ -37,7 +40,7 @@ public abstract class CatalogPageTest : PosPageTest
     {
         RenderAllProviders();
         var cut = Render<ProductsPage>();
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".product-list-loader")), TimeSpan.FromSeconds(10));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".product-list-loader")), Patience);
         return cut;
     }
 
@@ -51,11 +54,15 @@ public abstract class CatalogPageTest : PosPageTest
         Dialogs = Render<MudDialogProvider>();
     }
 
+    /// <summary>Waits until the renderer has finished what it is doing (an event handler's last render), so no element found next is stale.</summary>
+    protected void Settle() => Dialogs.InvokeAsync(() => { }).GetAwaiter().GetResult();
+
     protected string SnackbarText => string.Join(" | ", Snackbars.FindAll(".mud-snackbar-content-message").Select(e => e.TextContent.Trim()));
 
-    protected static IElement Field<T>(IRenderedComponent<T> cut, string label, int index = 0) where T : IComponent
+    protected IElement Field<T>(IRenderedComponent<T> cut, string label, int index = 0) where T : IComponent
     {
-        cut.WaitForAssertion(() => Assert.True(Labelled(cut.FindAll(".mud-input-control"), label).Count() > index, $"No field {label}"));
+        Settle();
+        cut.WaitForAssertion(() => Assert.True(Labelled(cut.FindAll(".mud-input-control"), label).Count() > index, $"No field {label}"), Patience);
         return Labelled(cut.FindAll(".mud-input-control"), label).ElementAt(index);
     }
 
@@ -64,7 +71,7 @@ public abstract class CatalogPageTest : PosPageTest
     private static IEnumerable<IElement> Labelled(IEnumerable<IElement> controls, string label)
         => controls.Where(c => c.QuerySelector("label")?.TextContent.Trim().TrimEnd('*') == label);
 
-    protected static void Type<T>(IRenderedComponent<T> cut, string label, string value, int index = 0) where T : IComponent
+    protected void Type<T>(IRenderedComponent<T> cut, string label, string value, int index = 0) where T : IComponent
         => Field(cut, label, index).QuerySelector("input, textarea")!.Change(value);
 
     protected static void Type(IElement scope, string label, string value) => Field(scope, label).QuerySelector("input, textarea")!.Change(value);
@@ -77,13 +84,14 @@ public abstract class CatalogPageTest : PosPageTest
     {
         if (type is null) control.MouseDown();
         else control.QuerySelector("input")!.Input(type);
-        Popovers.WaitForAssertion(() => Popovers.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
+        Popovers.WaitForAssertion(() => Popovers.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click(), Patience);
     }
 
     /// <summary>Clicks the button showing <paramref name="text"/> without waiting for its handler (which may wait on a dialog).</summary>
-    protected static void Click<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
+    protected void Click<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
     {
-        cut.WaitForAssertion(() => Assert.True(cut.FindAll("button").Count(b => b.TextContent.Trim() == text) > index, $"No button {text}"));
+        Settle();
+        cut.WaitForAssertion(() => Assert.True(cut.FindAll("button").Count(b => b.TextContent.Trim() == text) > index, $"No button {text}"), Patience);
         cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click();
     }
 }
