@@ -173,7 +173,6 @@ public partial class ProductBulkImportDialog
         foreach (var row in _rows)
         {
             NormalizeRow(row);
-            ApplyDefaults(row);
         }
 
         _validatedRows.Clear();
@@ -210,6 +209,7 @@ public partial class ProductBulkImportDialog
                 SpecialPrice = row.SpecialPrice,
                     TaxRate = row.TaxRate,
                     CessRate = row.CessRate,
+                    SalesCommissionPercent = row.SalesCommissionPercent,
                     TrackStock = row.TrackStock,
                     StockQuantity = row.StockQuantity,
                     ReorderLevel = row.ReorderLevel,
