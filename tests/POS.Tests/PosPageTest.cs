@@ -8,6 +8,9 @@ using POS.Shared.Services;
 using POS.Web;
 using PosApi;
 
+// Each test class starts its own stand-in and renders against it: one at a time keeps the two-core CI machine's timing steady.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace POS.Tests;
 
 /// <summary>
@@ -18,6 +21,9 @@ public abstract class PosPageTest : BunitContext, IAsyncLifetime
 {
     public const string OwnerUserName = "owner";
     public const string OwnerPassword = "Owner@123";
+
+    // Pages render against the in-process stand-in: on a loaded two-core machine a second is not always enough.
+    static PosPageTest() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
 
     protected PosPageTest() : this([])
     {

@@ -13,13 +13,12 @@ namespace POS.Tests.Captain;
 public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", Hub)])
 {
     private const string Hub = "http://outlet-hub.test:5167/";
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     [Fact]
     public async Task Login_hub_card_finds_and_selects_the_hub_and_sign_in_goes_on_through_it()
     {
         var cut = Render<LoginPage>();
-        cut.WaitForAssertion(() => Assert.Contains("Outlet Hub connected", cut.Find(".login-hub-card").TextContent), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("Outlet Hub connected", cut.Find(".login-hub-card").TextContent));
         Assert.Contains("Main Outlet | Main Outlet Hub", cut.Find(".login-hub-card").TextContent);
         Assert.Contains("LAN " + Hub, cut.Find(".login-hub-facts").TextContent);
 
@@ -27,7 +26,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         cut.FindAll("input")[1].Change("Owner@123");
         cut.Find(".login-submit-button").Click();
 
-        cut.WaitForAssertion(() => Assert.EndsWith("/dashboard", Service<NavigationManager>().Uri), Wait);
+        cut.WaitForAssertion(() => Assert.EndsWith("/dashboard", Service<NavigationManager>().Uri));
         var connectivity = Service<IOutletConnectivityService>();
         Assert.Equal(new Uri(Hub), connectivity.GetActiveApiBaseAddress());
         Assert.Equal(1, (await connectivity.GetHubStatusAsync())!.ConnectedUsers);
@@ -38,15 +37,15 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         var cut = RenderPage();
         cut.Find(".captain-server-panel button").Click();
-        cut.WaitForElement(".captain-server-list button", Wait).Click();
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".captain-finder-modal")), Wait);
+        cut.WaitForElement(".captain-server-list button").Click();
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".captain-finder-modal")));
         cut.Find(".captain-sync-card input").Change("main2468");
         Button(cut, "Check sync code").Click();
 
-        cut.WaitForElement(".captain-login-card", Wait);
+        cut.WaitForElement(".captain-login-card");
         Assert.Equal("MAIN2468", Written()["galdano.captain.syncCode"]);
         Assert.Equal(Hub, Written()["galdano.captain.serverIp"]);
-        Assert.NotNull(RenderAfterReload().WaitForElement(".captain-login-card", Wait));
+        Assert.NotNull(RenderAfterReload().WaitForElement(".captain-login-card"));
     }
 
     [Fact]
@@ -54,13 +53,13 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         var cut = RenderPage();
         Button(cut, "Scan Outlet Hub QR").Click();
-        cut.WaitForElement(".captain-qr-modal input", Wait).Change(await PairingLinkAsync("CAPTAIN"));
+        cut.WaitForElement(".captain-qr-modal input").Change(await PairingLinkAsync("CAPTAIN"));
         Button(cut, "Verify & pair").Click();
 
-        cut.WaitForElement(".captain-login-card", Wait);
+        cut.WaitForElement(".captain-login-card");
         Assert.Equal(bool.TrueString, Written()["galdano.captain.hubPaired"]);
         Assert.Equal("1", Written()["galdano.captain.outletId"]);
-        Assert.NotNull(RenderAfterReload().WaitForElement(".captain-login-card", Wait));
+        Assert.NotNull(RenderAfterReload().WaitForElement(".captain-login-card"));
     }
 
     [Fact]
@@ -68,10 +67,10 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         var cut = RenderPage();
         Button(cut, "Scan Outlet Hub QR").Click();
-        cut.WaitForElement(".captain-qr-modal input", Wait).Change(await PairingLinkAsync(SubscriptionAppCodes.PrintBridge));
+        cut.WaitForElement(".captain-qr-modal input").Change(await PairingLinkAsync(SubscriptionAppCodes.PrintBridge));
         Button(cut, "Verify & pair").Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("created for another GaldaNo app", cut.Find(".captain-qr-error").TextContent), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("created for another GaldaNo app", cut.Find(".captain-qr-error").TextContent));
         Assert.Empty(cut.FindAll(".captain-login-card"));
     }
 
@@ -94,11 +93,11 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Button(cut, "Check sync code").Click();
 
         Assert.Contains(Service<ISnackbar>().ShownSnackbars, s => s.Message == "Select the outlet WiFi POS server first.");
-        cut.WaitForElement(".captain-manual-hub input", Wait).Change("outlet-hub.test:5167");
+        cut.WaitForElement(".captain-manual-hub input").Change("outlet-hub.test:5167");
         Button(cut, "Verify & connect").Click();
-        cut.WaitForAssertion(() => Assert.Contains("outlet-hub.test:5167", cut.Find(".captain-server-panel").TextContent), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("outlet-hub.test:5167", cut.Find(".captain-server-panel").TextContent));
         Button(cut, "Check sync code").Click();
-        cut.WaitForElement(".captain-login-card", Wait);
+        cut.WaitForElement(".captain-login-card");
     }
 
     [Fact]
@@ -106,9 +105,9 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         StoreSync();
         var cut = RenderPage();
-        Button(cut.WaitForElement(".captain-login-card", Wait), "Reset sync").Click();
+        Button(cut.WaitForElement(".captain-login-card"), "Reset sync").Click();
 
-        cut.WaitForElement(".captain-sync-card", Wait);
+        cut.WaitForElement(".captain-sync-card");
         var removed = JSInterop.Invocations["localStorage.removeItem"].Select(i => i.Arguments[0]).ToList();
         Assert.Contains("galdano.captain.syncCode", removed);
         Assert.Contains("galdano.captain.outletId", removed);
@@ -119,7 +118,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         StoreSync();
         var cut = RenderPage();
-        cut.WaitForElement(".captain-login-card input", Wait).Change("owner");
+        cut.WaitForElement(".captain-login-card input").Change("owner");
         cut.FindAll(".captain-login-card input")[1].Change("Owner@123");
         Button(cut, "Sign in").Click();
 
@@ -128,7 +127,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Assert.Equal(1, (await Service<IOutletConnectivityService>().GetHubStatusAsync())!.ConnectedUsers);
         cut.Find(".captain-menu-toggle").Click();
         Button(cut, "Logout").Click();
-        cut.WaitForElement(".captain-login-card", Wait);
+        cut.WaitForElement(".captain-login-card");
         Assert.Equal(0, (await Service<IOutletConnectivityService>().GetHubStatusAsync())!.ConnectedUsers);
     }
 
@@ -145,7 +144,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
 
         var cut = RenderPage();
 
-        cut.WaitForElement(".captain-login-card", Wait);
+        cut.WaitForElement(".captain-login-card");
         Assert.Empty(cut.FindAll(".captain-app"));
     }
 
@@ -160,7 +159,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Button(cut, "All areas").Click();
 
         cut.FindAll(".captain-table-card").First(t => t.TextContent.Contains("T1")).Click();
-        cut.WaitForElement(".captain-search input", Wait).Change("tea");
+        cut.WaitForElement(".captain-search input").Change("tea");
         Assert.Equal(["Masala Tea"], cut.FindAll(".captain-products strong").Select(e => e.TextContent));
         Button(cut, "Masala Tea").Click();
         Button(cut, "Masala Tea").Click();
@@ -188,7 +187,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         await SeedMenuAndTablesAsync();
         var cut = RenderSignedInPage();
         Button(cut, "+ Takeaway").Click();
-        cut.WaitForElement(".captain-products", Wait);
+        cut.WaitForElement(".captain-products");
         Button(cut, "Veg Biryani").Click();
         Button(cut, "Cart").Click();
         Button(cut, "Send KOT").Click();
@@ -198,10 +197,10 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Assert.Equal("KOT-0001", draft.Token);
         Button(cut, "Tables").Click();
         Button(cut, "+ Takeaway").Click();
-        cut.WaitForElement(".captain-products", Wait);
+        cut.WaitForElement(".captain-products");
         Button(cut, "Tables").Click();
-        cut.Find(".captain-counter-card").Click();
-        cut.WaitForElement(".captain-products", Wait);
+        cut.WaitForElement(".captain-counter-card").Click();
+        cut.WaitForElement(".captain-products");
         Button(cut, "Cart").Click();
         Assert.Contains("Veg Biryani", cut.Find(".captain-cart-lines").TextContent);
     }
@@ -212,7 +211,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         await SeedMenuAndTablesAsync();
         var cut = RenderSignedInPage();
         cut.FindAll(".captain-table-card").First(t => t.TextContent.Contains("T2")).Click();
-        cut.WaitForElement(".captain-products", Wait);
+        cut.WaitForElement(".captain-products");
         Button(cut, "Cold Coffee").Click();
         Button(cut, "Cart").Click();
         Button(cut, "UPI").Click();
@@ -229,7 +228,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Assert.True(message is null || Service<ISnackbar>().ShownSnackbars.Any(s => s.Message == message), message);
         Assert.Empty(cut.FindAll(".captain-inline-loader"));
         Assert.Empty(cut.FindAll(".captain-login-card"));
-    }, Wait);
+    });
 
     private IRenderedComponent<CaptainAppPage> RenderPage()
     {
@@ -251,7 +250,7 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
     {
         StoreSync();
         var cut = RenderPage();
-        cut.WaitForElement(".captain-table-grid", Wait);
+        cut.WaitForElement(".captain-table-grid");
         return cut;
     }
 
@@ -289,7 +288,12 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         }
     }
 
-    private static IElement Button(IRenderedComponent<CaptainAppPage> cut, string text) => Button(cut.Find(".captain-shell"), text);
+    private static IElement Button(IRenderedComponent<CaptainAppPage> cut, string text)
+    {
+        IElement? button = null;
+        cut.WaitForAssertion(() => button = Button(cut.Find(".captain-shell"), text)); // a tab or filter switch renders after the click returns
+        return button!;
+    }
 
     private static IElement Button(IElement scope, string text) =>
         scope.QuerySelectorAll("button").First(b => b.TextContent.Trim() == text || b.QuerySelector("span,strong")?.TextContent.Trim() == text);

@@ -25,7 +25,7 @@ public class CustomersPageTests : CatalogPageTest
         Assert.Equal([$"Asha Rao 9000011111 asha@example.com 4 pts ₹480.00 {DateTime.UtcNow.ToLocalTime():dd MMM yyyy} Active", "Ravi Kumar 9000022222 0 pts ₹0.00 No sale Inactive"], RowTexts(cut));
 
         cut.Find("input[placeholder='Search by name, phone, or email']").Change("2222");
-        cut.WaitForAssertion(() => Assert.Equal(["Ravi Kumar 9000022222 0 pts ₹0.00 No sale Inactive"], RowTexts(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(["Ravi Kumar 9000022222 0 pts ₹0.00 No sale Inactive"], RowTexts(cut)));
     }
 
     [Fact]
@@ -35,7 +35,7 @@ public class CustomersPageTests : CatalogPageTest
         var cut = RenderCustomersPage(0);
         Click(cut, "Add customer");
         Click(Dialogs, "Save");
-        Dialogs.WaitForAssertion(() => Assert.Contains("Required", Field(Dialogs, "Customer name").TextContent), Patience);
+        Dialogs.WaitForAssertion(() => Assert.Contains("Required", Field(Dialogs, "Customer name").TextContent));
 
         Type(Dialogs, "Customer name", "Asha Rao");
         Type(Dialogs, "Phone number", "9000011111");
@@ -46,7 +46,7 @@ public class CustomersPageTests : CatalogPageTest
         Type(Dialogs, "Place of supply", "Karnataka");
         await Dialogs.InvokeAsync(() => Dialogs.FindComponents<MudDatePicker>()[0].Instance.DateChanged.InvokeAsync(new DateTime(1990, 5, 4)));
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao 9000011111 asha@example.com 0 pts ₹0.00 No sale 12 MG Road Active"], RowTexts(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao 9000011111 asha@example.com 0 pts ₹0.00 No sale 12 MG Road Active"], RowTexts(cut)));
         var stored = Assert.Single(Api.Services.GetRequiredService<PosStore>().Customers);
         Assert.Equal(("Asha Rao", "9000011111", "asha@example.com", "12 MG Road", "29ABCDE1234F1Z5", "Asha Traders", "Karnataka", new DateTime(1990, 5, 4)),
             (stored.Name, stored.PhoneNumber, stored.Email, stored.Address, stored.Gstin, stored.LegalName, stored.PlaceOfSupply, stored.DateOfBirth));
@@ -55,7 +55,7 @@ public class CustomersPageTests : CatalogPageTest
         Row(cut, "Asha Rao").QuerySelectorAll("button")[0].Click();
         Type(Dialogs, "Email", "asha.rao@example.com");
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao 9000011111 asha.rao@example.com 0 pts ₹0.00 No sale 12 MG Road Active"], RowTexts(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao 9000011111 asha.rao@example.com 0 pts ₹0.00 No sale 12 MG Road Active"], RowTexts(cut)));
         Assert.Equal("asha.rao@example.com", Assert.Single((await Service<CustomersApiClient>().GetAllAsync()).Data!).Email);
     }
 
@@ -70,7 +70,7 @@ public class CustomersPageTests : CatalogPageTest
         Assert.True(Row(cut, "Asha Rao").QuerySelectorAll("button")[1].HasAttribute("disabled"));
         Row(cut, "Ravi Kumar").QuerySelectorAll("button")[1].Click();
 
-        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao"], cut.FindAll(".customer-data-table tbody tr td:first-child").Select(td => td.TextContent)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(["Asha Rao"], cut.FindAll(".customer-data-table tbody tr td:first-child").Select(td => td.TextContent)));
         Assert.Equal("Customer deleted.", SnackbarText);
         Assert.Equal("Asha Rao", Assert.Single((await Service<CustomersApiClient>().GetAllAsync()).Data!).Name);
     }
@@ -86,22 +86,22 @@ public class CustomersPageTests : CatalogPageTest
         await Service<CustomersApiClient>().DeleteAsync(joseph.Id);
 
         Row(cut, "Kiran Das").QuerySelectorAll("button")[1].Click();
-        cut.WaitForAssertion(() => Assert.Equal($"Customer {kiran.Id} was not found.", SnackbarText), Patience);
+        cut.WaitForAssertion(() => Assert.Equal($"Customer {kiran.Id} was not found.", SnackbarText));
         Settle();
         Row(cut, "Joseph Mathew").QuerySelectorAll("button")[0].Click();
         Type(Dialogs, "Phone number", "9000033333");
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Contains($"Customer {joseph.Id} was not found.", SnackbarText.Split(" | ")[^1]), Patience);
+        cut.WaitForAssertion(() => Assert.Contains($"Customer {joseph.Id} was not found.", SnackbarText.Split(" | ")[^1]));
 
         Click(cut, "Reload");
-        cut.WaitForAssertion(() => Assert.Contains("No customers found", cut.Find(".customer-data-table").TextContent), Patience);
+        cut.WaitForAssertion(() => Assert.Contains("No customers found", cut.Find(".customer-data-table").TextContent));
     }
 
     private IRenderedComponent<CustomersPage> RenderCustomersPage(int customers)
     {
         RenderAllProviders();
         var cut = Render<CustomersPage>();
-        cut.WaitForAssertion(() => Assert.True(cut.RenderCount >= 2 && cut.Find(".customer-kpi-grid strong").TextContent == customers.ToString()), Patience);
+        cut.WaitForAssertion(() => Assert.True(cut.RenderCount >= 2 && cut.Find(".customer-kpi-grid strong").TextContent == customers.ToString()));
         return cut;
     }
 

@@ -11,9 +11,6 @@ namespace POS.Tests.Products;
 /// <summary>Drives the MudBlazor fields of the products and customers pages and their dialogs as a user does: by label.</summary>
 public abstract class CatalogPageTest : PosPageTest
 {
-    /// <summary>How long to wait for the page: API calls and autocomplete searches are slow when the tests run side by side on two cores.</summary>
-    protected static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
-
     protected IRenderedComponent<MudPopoverProvider> Popovers { get; private set; } = null!;
     protected IRenderedComponent<MudSnackbarProvider> Snackbars { get; private set; } = null!;
     protected IRenderedComponent<MudDialogProvider> Dialogs { get; private set; } = null!;
@@ -40,7 +37,7 @@ public abstract class CatalogPageTest : PosPageTest
     {
         RenderAllProviders();
         var cut = Render<ProductsPage>();
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".product-list-loader")), Patience);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".product-list-loader")));
         return cut;
     }
 
@@ -62,7 +59,7 @@ public abstract class CatalogPageTest : PosPageTest
     protected IElement Field<T>(IRenderedComponent<T> cut, string label, int index = 0) where T : IComponent
     {
         Settle();
-        cut.WaitForAssertion(() => Assert.True(Labelled(cut.FindAll(".mud-input-control"), label).Count() > index, $"No field {label}"), Patience);
+        cut.WaitForAssertion(() => Assert.True(Labelled(cut.FindAll(".mud-input-control"), label).Count() > index, $"No field {label}"));
         return Labelled(cut.FindAll(".mud-input-control"), label).ElementAt(index);
     }
 
@@ -84,14 +81,14 @@ public abstract class CatalogPageTest : PosPageTest
     {
         if (type is null) control.MouseDown();
         else control.QuerySelector("input")!.Input(type);
-        Popovers.WaitForAssertion(() => Popovers.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click(), Patience);
+        Popovers.WaitForAssertion(() => Popovers.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
     }
 
     /// <summary>Clicks the button showing <paramref name="text"/> without waiting for its handler (which may wait on a dialog).</summary>
     protected void Click<T>(IRenderedComponent<T> cut, string text, int index = 0) where T : IComponent
     {
         Settle();
-        cut.WaitForAssertion(() => Assert.True(cut.FindAll("button").Count(b => b.TextContent.Trim() == text) > index, $"No button {text}"), Patience);
-        cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click();
+        cut.WaitForAssertion(() => Assert.True(cut.FindAll("button").Count(b => b.TextContent.Trim() == text) > index, $"No button {text}"));
+        cut.InvokeAsync(() => cut.FindAll("button").Where(b => b.TextContent.Trim() == text).ElementAt(index).Click()).GetAwaiter().GetResult();
     }
 }

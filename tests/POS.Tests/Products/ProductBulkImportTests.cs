@@ -24,7 +24,7 @@ public class ProductBulkImportTests : CatalogPageTest
         Fill(2, new string('x', 150), "Starters", "80");
         Click(Dialogs, "Save Bulk Products");
 
-        cut.WaitForAssertion(() => Assert.Contains("2 product(s) created. 1 row(s) need correction. Row 1: The field Name must be a string with a maximum length of 140.", SnackbarText), Patience);
+        cut.WaitForAssertion(() => Assert.Contains("2 product(s) created. 1 row(s) need correction. Row 1: The field Name must be a string with a maximum length of 140.", SnackbarText));
         var products = (await ProductsAsync()).OrderBy(p => p.Name).ToList();
         Assert.Equal(["Cold Coffee", "Paneer Tikka"], products.Select(p => p.Name));
         Assert.Equal(("Starters", 220m, 5m, "2106", "House", 3.5m), (products[1].CategoryName, products[1].SellingPrice, products[1].TaxRate, products[1].HsnCode, products[1].BrandName, products[1].SalesCommissionPercent));
@@ -44,7 +44,7 @@ public class ProductBulkImportTests : CatalogPageTest
         Click(Dialogs, "Save Bulk Products");
 
         Dialogs.WaitForAssertion(() => Assert.Equal(["2: Product name required", "1: Choose tax rule"], Dialogs.FindAll(".bulk-sheet-row.has-error")
-            .Select(row => $"{row.QuerySelector(".bulk-row-no")!.TextContent}: {row.QuerySelector(".bulk-row-errors")!.TextContent}")), Patience);
+            .Select(row => $"{row.QuerySelector(".bulk-row-no")!.TextContent}: {row.QuerySelector(".bulk-row-errors")!.TextContent}")));
         Assert.Contains("Fix 2 required before saving. Row 2: Product name required.", SnackbarText);
         Assert.Empty(await ProductsAsync());
     }

@@ -17,20 +17,20 @@ public class ProductsPageTests : CatalogPageTest
         Assert.Equal("Products6Categories2Variants2Tracked6", string.Concat(cut.Find(".products-hero-metrics-v2").TextContent.Where(c => !char.IsWhiteSpace(c))));
 
         cut.Find("input[placeholder='Search by product name, barcode, or variant']").Input("large");
-        cut.WaitForAssertion(() => Assert.Equal("Cold Coffee", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Cold Coffee", Names(cut)));
         Settle();
         cut.Find("input[placeholder='Search by product name, barcode, or variant']").Input("");
         Pick(cut, "Category", "Starters");
-        cut.WaitForAssertion(() => Assert.Equal("Veg Cutlet, Samosa, Paneer Tikka", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Veg Cutlet, Samosa, Paneer Tikka", Names(cut)));
         Pick(cut, "View", "Quick items");
-        cut.WaitForAssertion(() => Assert.Equal("Paneer Tikka", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Paneer Tikka", Names(cut)));
         Field(cut, "Category").QuerySelector(".mud-input-clear-button")!.Click();
         Pick(cut, "View", "All products");
         Pick(cut, "Sort by", "Name A-Z");
         Pick(cut, "Rows", "5");
-        cut.WaitForAssertion(() => Assert.Equal("Cold Coffee, Lemon Soda, Masala Chai, Paneer Tikka, Samosa", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Cold Coffee, Lemon Soda, Masala Chai, Paneer Tikka, Samosa", Names(cut)));
         Click(cut, "Next");
-        cut.WaitForAssertion(() => Assert.Equal("Veg Cutlet", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Veg Cutlet", Names(cut)));
         Assert.Equal("Showing 6-6 of 6 products", cut.Find(".product-list-footer span").TextContent);
     }
 
@@ -50,9 +50,9 @@ public class ProductsPageTests : CatalogPageTest
         Assert.Equal(("Demo Foods / Main Outlet", "Masala Chai"), (cut.Find(".product-filter-head strong").TextContent, Names(cut)));
 
         Pick(cut, "Client", "Green Grocers", type: "Green");
-        cut.WaitForAssertion(() => Assert.Equal(("Green Grocers / Bazaar Road", "Basmati Rice"), (cut.Find(".product-filter-head strong").TextContent, Names(cut))), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(("Green Grocers / Bazaar Road", "Basmati Rice"), (cut.Find(".product-filter-head strong").TextContent, Names(cut))));
         Pick(cut, "Outlet", "Market Yard", type: "Market");
-        cut.WaitForAssertion(() => Assert.Equal(("Green Grocers / Market Yard", "Toor Dal"), (cut.Find(".product-filter-head strong").TextContent, Names(cut))), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(("Green Grocers / Market Yard", "Toor Dal"), (cut.Find(".product-filter-head strong").TextContent, Names(cut))));
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class ProductsPageTests : CatalogPageTest
         Pick(Dialogs, "Variant", "Large", type: "Lar");
         Type(Dialogs, "Selling", "35");
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Equal("Masala Chai", Names(cut)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("Masala Chai", Names(cut)));
         var added = Assert.Single(await ProductsAsync());
         Assert.Equal(("Beverages", 25m, 18m, "Plate", 2.5m), (added.CategoryName, added.SellingPrice, added.TaxRate, added.Uom, added.SalesCommissionPercent));
         Assert.Equal(("Large", 35m), (added.Variants.Single().Name, added.Variants.Single().SellingPrice));
@@ -81,7 +81,7 @@ public class ProductsPageTests : CatalogPageTest
         Type(Dialogs, "Selling price", "30");
         Type(Dialogs, "Selling", "40");
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Contains("₹40.00", cut.Find(".product-row").TextContent), Patience);
+        cut.WaitForAssertion(() => Assert.Contains("₹40.00", cut.Find(".product-row").TextContent));
         var edited = Assert.Single(await ProductsAsync());
         Assert.Equal(("Beverages", 30m, 18m, "Plate", 2.5m), (edited.CategoryName, edited.SellingPrice, edited.TaxRate, edited.Uom, edited.SalesCommissionPercent));
         Assert.Equal((added.Variants.Single().Id, "Large", 40m), (edited.Variants.Single().Id, edited.Variants.Single().Name, edited.Variants.Single().SellingPrice));
@@ -94,10 +94,10 @@ public class ProductsPageTests : CatalogPageTest
         var cut = RenderProductsPage();
 
         cut.FindAll(".product-row .product-actions button")[1].Click();
-        Dialogs.WaitForAssertion(() => Assert.Contains("Delete Masala Chai? This removes the item from catalog", Dialogs.Find(".mud-dialog").TextContent), Patience);
+        Dialogs.WaitForAssertion(() => Assert.Contains("Delete Masala Chai? This removes the item from catalog", Dialogs.Find(".mud-dialog").TextContent));
         Click(Dialogs, "Delete Product");
 
-        cut.WaitForAssertion(() => Assert.Equal(("", "Product deleted."), (Names(cut), SnackbarText)), Patience);
+        cut.WaitForAssertion(() => Assert.Equal(("", "Product deleted."), (Names(cut), SnackbarText)));
         Assert.Empty(await ProductsAsync());
     }
 
@@ -111,17 +111,17 @@ public class ProductsPageTests : CatalogPageTest
         Pick(Dialogs, "Menu category", "Starters");
         Type(Dialogs, "Selling price", "1000000");
         Click(Dialogs, "Save");
-        cut.WaitForAssertion(() => Assert.Equal("The field SellingPrice must be between 0.01 and 999999.", SnackbarText), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("The field SellingPrice must be between 0.01 and 999999.", SnackbarText));
 
         var chai = Assert.Single(await ProductsAsync());
         await Service<ProductsApiClient>().DeleteAsync(chai.Id);
         Settle();
         cut.FindAll(".product-row .product-actions button")[1].Click();
         Click(Dialogs, "Delete Product");
-        cut.WaitForAssertion(() => Assert.Contains($"Product {chai.Id} was not found.", SnackbarText), Patience);
+        cut.WaitForAssertion(() => Assert.Contains($"Product {chai.Id} was not found.", SnackbarText));
 
         Click(cut, "Reload");
-        cut.WaitForAssertion(() => Assert.Equal("No products to show", cut.Find(".product-list-toolbar span").TextContent), Patience);
+        cut.WaitForAssertion(() => Assert.Equal("No products to show", cut.Find(".product-list-toolbar span").TextContent));
     }
 
     private async Task ImportAsync(int outletId, params ProductBulkImportRowDto[] rows)

@@ -75,7 +75,7 @@ public class SalesReportsPageTests : ReportsPageTest
         {
             Assert.Contains("2 bills", cut.Find(".sales-report-hero-total").TextContent);
             Assert.Empty(cut.FindComponents<ReportLoader>());
-        }, TimeSpan.FromSeconds(10));
+        });
         return cut;
     }
 }

@@ -140,7 +140,7 @@ public class TaxReportsPageTests : ReportsPageTest
         {
             Assert.Contains("2 invoice(s)", TextOf(cut, Kpis));
             Assert.Empty(cut.FindComponents<ReportLoader>());
-        }, TimeSpan.FromSeconds(10));
+        });
         return cut;
     }
 

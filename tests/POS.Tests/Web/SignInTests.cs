@@ -11,8 +11,6 @@ public class SignInTests : PosPageTest
 {
     private const string StaffPhone = "9000012345";
     private const string StaffPin = "2345";
-    private static readonly TimeSpan SignInWait = TimeSpan.FromSeconds(10);
-
     private string Uri => Service<NavigationManager>().Uri;
 
     private async Task CreateStaffUserAsync(string permission)
@@ -44,7 +42,7 @@ public class SignInTests : PosPageTest
 
         Click(page, "Sign In");
 
-        page.WaitForAssertion(() => Assert.EndsWith("/products?search=tea", Uri), SignInWait);
+        page.WaitForAssertion(() => Assert.EndsWith("/products?search=tea", Uri));
     }
 
     [Fact]
@@ -55,7 +53,7 @@ public class SignInTests : PosPageTest
 
         Click(page, "Sign In");
 
-        snackbar.WaitForAssertion(() => Assert.Contains("Invalid user name or password.", snackbar.Markup), SignInWait);
+        snackbar.WaitForAssertion(() => Assert.Contains("Invalid user name or password.", snackbar.Markup));
         Assert.Contains("/login?", Uri);
     }
 
@@ -75,7 +73,7 @@ public class SignInTests : PosPageTest
         Click(dialogs, "Use PIN");
         Click(page, "Quick Sign In");
 
-        page.WaitForAssertion(() => Assert.EndsWith("/products?search=tea", Uri), SignInWait);
+        page.WaitForAssertion(() => Assert.EndsWith("/products?search=tea", Uri));
         Assert.Equal("Asha", (await Service<IClientAuthService>().GetCurrentUserAsync())!.DisplayName);
     }
 
