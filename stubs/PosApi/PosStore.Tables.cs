@@ -115,6 +115,12 @@ public partial class PosStore
         return ParkedBills.Where(b => b.OutletId == outlet.Id && b.Status == "Open" && !b.IsExpired).OrderByDescending(b => b.ParkedAt).ToList();
     }
 
+    public void DeleteParkedBill(StoreUser user, Guid id)
+    {
+        if (ParkedBills.RemoveAll(b => b.Id == id && OutletsOf(user).Any(o => o.Id == b.OutletId)) == 0)
+            throw new ApiProblemException("Parked bill was not found.", 404, "Not found");
+    }
+
     public ParkedBillDto SaveParkedBill(StoreUser user, Guid? id, UpsertParkedBillDto request)
     {
         var bill = id is null

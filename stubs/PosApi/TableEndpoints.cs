@@ -28,5 +28,10 @@ public static class TableEndpoints
         parked.MapGet("", (int outletId, HttpContext http, PosStore store) => store.ParkedBillsOf(http.CurrentUser(), outletId));
         parked.MapPost("", (UpsertParkedBillDto request, HttpContext http, PosStore store) => store.SaveParkedBill(http.CurrentUser(), null, request));
         parked.MapPut("{id:guid}", (Guid id, UpsertParkedBillDto request, HttpContext http, PosStore store) => store.SaveParkedBill(http.CurrentUser(), id, request));
+        parked.MapDelete("{id:guid}", (Guid id, HttpContext http, PosStore store) =>
+        {
+            store.DeleteParkedBill(http.CurrentUser(), id);
+            return Results.NoContent();
+        });
     }
 }

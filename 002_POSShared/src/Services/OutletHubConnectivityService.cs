@@ -75,10 +75,15 @@ public sealed class OutletHubConnectivityService : IOutletConnectivityService
     public Task<ApiResult<OutletHubStatusDto>> PairAsync(string localApiBaseUrl, OutletHubPairRequestDto request, CancellationToken cancellationToken = default) =>
         _cloud.PairAsync(localApiBaseUrl, request, cancellationToken);
     public Task SetModeAsync(string mode, CancellationToken cancellationToken = default) => _cloud.SetModeAsync(mode, cancellationToken);
-    public Task RefreshAsync(CancellationToken cancellationToken = default)
+    public async Task RefreshAsync(CancellationToken cancellationToken = default)
     {
+        if (Profile.LocalApiBaseUrl.Length > 0 && await GetHubStatusAsync(cancellationToken) is null)
+        {
+            Profile.Mode = OutletHubModes.Cloud;
+            Profile.LocalApiBaseUrl = string.Empty;
+            Profile.ActiveEndpointLabel = "Cloud";
+        }
         Changed?.Invoke();
-        return Task.CompletedTask;
     }
     public Uri GetActiveApiBaseAddress() => new(Profile.LocalApiBaseUrl.Length > 0 ? Profile.LocalApiBaseUrl : Profile.CloudApiBaseUrl, UriKind.Absolute);
     public void SetApiOverride(string localApiBaseUrl)

@@ -38,4 +38,13 @@ public class ParkedBillsApiClient
             await response.EnsureSuccessOrThrowFriendlyAsync();
             return await response.Content.ReadFromJsonAsync<ParkedBillDto>(cancellationToken);
         }, "Parked bill save");
+
+    public Task<ApiResult<bool>> DeleteAsync(Guid id, CancellationToken cancellationToken = default)
+        => ApiClientHelper.ExecuteAsync(async () =>
+        {
+            var client = await ApiClientHelper.CreateAuthorizedClientAsync(_httpClientFactory, _authService);
+            var response = await client.DeleteAsync($"api/parked-bills/{id}", cancellationToken);
+            await response.EnsureSuccessOrThrowFriendlyAsync();
+            return true;
+        }, "Parked bill delete");
 }

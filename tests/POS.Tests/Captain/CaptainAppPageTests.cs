@@ -2,6 +2,7 @@ using System.Net.Http.Json;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
@@ -221,6 +222,65 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Settled(cut, "Payment collected and bill saved.");
         Assert.Equal("0", cut.Find(".captain-tabs b").TextContent);
         Assert.Equal(90m, Assert.Single((await Service<InvoicesApiClient>().GetAllAsync()).Data!).GrandTotal);
+    }
+
+    [Fact]
+    public async Task Paying_a_running_table_and_a_parked_takeaway_ends_both()
+    {
+        await SeedMenuAndTablesAsync();
+        var cut = RenderSignedInPage();
+        cut.FindAll(".captain-table-card").First(t => t.TextContent.Contains("T1")).Click();
+        cut.WaitForElement(".captain-products");
+        Button(cut, "Masala Tea").Click();
+        Button(cut, "Cart").Click();
+        Button(cut, "Send KOT").Click();
+        Settled(cut, "KOT sent for table T1.");
+        Button(cut, "Card").Click();
+        Button(cut, "Confirm payment").Click();
+        Settled(cut, "Payment collected and bill saved.");
+        Button(cut, "+ Takeaway").Click();
+        cut.WaitForElement(".captain-products");
+        Button(cut, "Veg Biryani").Click();
+        Button(cut, "Cart").Click();
+        Button(cut, "Send KOT").Click();
+        Settled(cut, "Takeaway KOT sent and synced with POS.");
+        Button(cut, "UPI").Click();
+        Button(cut, "Confirm payment").Click();
+
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".captain-counter-card")));
+        Button(cut, "Running").Click();
+        Assert.Empty(TableCodes(cut));
+        Assert.Empty((await Service<ParkedBillsApiClient>().GetAllAsync(1)).Data!);
+        Assert.Equal(2, (await Service<InvoicesApiClient>().GetAllAsync()).Data!.Count);
+    }
+
+    [Fact]
+    public void A_hub_that_stopped_answering_leaves_sign_in_to_the_cloud_address()
+    {
+        var hubDown = new DeadHubHandler();
+        Services.AddHttpClient("POS.Api").AddHttpMessageHandler(() => hubDown);
+        var cut = Render<LoginPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Outlet Hub connected", cut.Find(".login-hub-card").TextContent));
+
+        hubDown.Down = true;
+        cut.FindAll("button").First(b => b.TextContent.Trim() == "Find again").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Hub not found on this network", cut.Find(".login-hub-card").TextContent));
+        cut.FindAll("input")[0].Change("owner");
+        cut.FindAll("input")[1].Change("Owner@123");
+        cut.Find(".login-submit-button").Click();
+
+        cut.WaitForAssertion(() => Assert.EndsWith("/dashboard", Service<NavigationManager>().Uri));
+        Assert.Equal(Api.Server.BaseAddress, Service<IOutletConnectivityService>().GetActiveApiBaseAddress());
+    }
+
+    private sealed class DeadHubHandler : DelegatingHandler
+    {
+        public bool Down { get; set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Down && request.RequestUri!.AbsoluteUri.StartsWith(Hub)
+                ? throw new HttpRequestException("The hub stopped answering.")
+                : base.SendAsync(request, cancellationToken);
     }
 
     private void Settled(IRenderedComponent<CaptainAppPage> cut, string? message) => cut.WaitForAssertion(() =>
