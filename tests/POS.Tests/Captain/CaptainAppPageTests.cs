@@ -230,22 +230,10 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         await SeedMenuAndTablesAsync();
         var cut = RenderSignedInPage();
         cut.FindAll(".captain-table-card").First(t => t.TextContent.Contains("T1")).Click();
-        cut.WaitForElement(".captain-products");
-        Button(cut, "Masala Tea").Click();
-        Button(cut, "Cart").Click();
-        Button(cut, "Send KOT").Click();
-        Settled(cut, "KOT sent for table T1.");
-        Button(cut, "Card").Click();
-        Button(cut, "Confirm payment").Click();
+        SendKotAndPay(cut, "Masala Tea", "KOT sent for table T1.", "Card");
         Settled(cut, "Payment collected and bill saved.");
         Button(cut, "+ Takeaway").Click();
-        cut.WaitForElement(".captain-products");
-        Button(cut, "Veg Biryani").Click();
-        Button(cut, "Cart").Click();
-        Button(cut, "Send KOT").Click();
-        Settled(cut, "Takeaway KOT sent and synced with POS.");
-        Button(cut, "UPI").Click();
-        Button(cut, "Confirm payment").Click();
+        SendKotAndPay(cut, "Veg Biryani", "Takeaway KOT sent and synced with POS.", "UPI");
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".captain-counter-card")));
         Button(cut, "Running").Click();
@@ -289,6 +277,17 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Assert.Empty(cut.FindAll(".captain-inline-loader"));
         Assert.Empty(cut.FindAll(".captain-login-card"));
     });
+
+    private void SendKotAndPay(IRenderedComponent<CaptainAppPage> cut, string item, string kotSent, string paymentMethod)
+    {
+        cut.WaitForElement(".captain-products");
+        Button(cut, item).Click();
+        Button(cut, "Cart").Click();
+        Button(cut, "Send KOT").Click();
+        Settled(cut, kotSent);
+        Button(cut, paymentMethod).Click();
+        Button(cut, "Confirm payment").Click();
+    }
 
     private IRenderedComponent<CaptainAppPage> RenderPage()
     {
