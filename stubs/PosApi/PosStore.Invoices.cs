@@ -2,7 +2,8 @@
 // totals, payments, stock moves for tracked products, sales returns and payment collection. Shifts and operating
 // expenses are kept here because invoices join the outlet's open shift and the reports read both.
 // Tax: when the bill sends a Tax figure, prices are tax-exclusive and that figure is added; when it sends none,
-// prices include tax and each line's tax is taken out of its total at the product's rate.
+// prices include tax and each line's tax is taken out of its total at the product's rate, the line totals and subtotal
+// kept net of it (the taxable value the GST report reads).
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
 
@@ -16,7 +17,6 @@ public sealed class InvoiceRecord
     public InvoiceDetailDto Invoice { get; set; } = new();
     public int? CustomerId { get; set; }
     public int? ShiftId { get; set; }
-    public bool TaxInclusive { get; set; }
     public List<SoldLine> Lines { get; set; } = [];
 }
 
@@ -61,18 +61,18 @@ public partial class PosStore
             var (product, variant) = CatalogItem(user, item.ProductId, item.ProductVariantId);
             var lineTotal = item.Quantity * item.UnitPrice - item.Discount;
             var rate = product.TaxRate;
+            var lineTax = Math.Round(taxExclusive ? lineTotal * rate / 100 : lineTotal * rate / (100 + rate), 2);
             return new SoldLine(product.Id, variant?.Id, product.Name, variant?.Name, product.CategoryName, item.UnitPrice, item.Discount,
                 variant?.PurchasePrice ?? product.PurchasePrice, product.SalesCommissionPercent, new InvoiceItemDto
                 {
                     ProductName = DisplayName(product, variant), HsnCode = product.HsnCode, GstType = product.GstType, TaxRate = rate,
-                    Quantity = item.Quantity, LineTotal = lineTotal,
-                    TaxAmount = Math.Round(taxExclusive ? lineTotal * rate / 100 : lineTotal * rate / (100 + rate), 2)
+                    Quantity = item.Quantity, LineTotal = taxExclusive ? lineTotal : lineTotal - lineTax, TaxAmount = lineTax
                 });
         }).ToList();
 
         var subTotal = lines.Sum(l => l.Item.LineTotal);
         var tax = taxExclusive ? request.Tax : lines.Sum(l => l.Item.TaxAmount);
-        var grandTotal = Math.Max(0, subTotal - request.Discount + (taxExclusive ? request.Tax : 0));
+        var grandTotal = Math.Max(0, subTotal - request.Discount + tax);
         var payments = request.Payments.Count > 0
             ? request.Payments
             : request.AmountPaid > 0 ? [new CreateInvoicePaymentDto { Amount = request.AmountPaid, Method = request.PaymentMethod }] : [];
@@ -97,7 +97,7 @@ public partial class PosStore
         SettlePayments(invoice);
         Invoices.Add(Own(new InvoiceRecord
         {
-            Invoice = invoice, CustomerId = customer?.Id, Lines = lines, TaxInclusive = !taxExclusive,
+            Invoice = invoice, CustomerId = customer?.Id, Lines = lines,
             ShiftId = Shifts.FirstOrDefault(s => s.OutletId == outlet.Id && s.Status == "Open")?.Id
         }, outlet.ClientTenantId));
 

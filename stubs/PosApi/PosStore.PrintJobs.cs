@@ -110,7 +110,7 @@ public partial class PosStore
         return status;
     }
 
-    public List<PrintJobDto> ClaimPrintJobs(StoreUser user, int outletId, int take, string bridgeName)
+    public List<PrintJobDto> ClaimPrintJobs(StoreUser user, int? outletId, int take, string bridgeName)
     {
         var outlet = Outlet(user, outletId);
         var now = DateTime.UtcNow;

@@ -115,7 +115,7 @@ public partial class PosStore
         var purchaseReturn = new PurchaseReturnDto
         {
             Id = id, ReturnNumber = $"PR-{id:D6}", ReturnDate = DateTime.UtcNow, GrnNumber = grn.Detail.GrnNumber, SupplierName = grn.Detail.SupplierName,
-            OutletName = outlet.Name, Reason = request.Reason.Trim(), Notes = request.Notes.Trim(), ItemCount = lines.Sum(l => l.Line.QuantityReturned),
+            OutletName = outlet.Name, Reason = request.Reason.Trim(), Notes = request.Notes.Trim(), ItemCount = lines.Count,
             TotalAmount = lines.Sum(l => l.Line.LineTotal), Lines = lines.Select(l => l.Line).ToList()
         };
         PurchaseReturns.Add(new PurchaseReturnRecord(purchaseReturn, grn, request.Lines));

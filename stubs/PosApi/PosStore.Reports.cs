@@ -30,10 +30,8 @@ public partial class PosStore
             from, to);
     }
 
-    private static decimal Taxable(SoldLine line, InvoiceRecord record) => line.Item.LineTotal - (record.TaxInclusive ? line.Item.TaxAmount : 0);
-
     private static decimal Net(SoldLine line, InvoiceRecord record)
-        => Math.Round(Taxable(line, record) - (record.Invoice.SubTotal == 0 ? 0 : record.Invoice.Discount * line.Item.LineTotal / record.Invoice.SubTotal), 2);
+        => Math.Round(line.Item.LineTotal - (record.Invoice.SubTotal == 0 ? 0 : record.Invoice.Discount * line.Item.LineTotal / record.Invoice.SubTotal), 2);
 
     private static decimal Percent(decimal part, decimal whole) => whole == 0 ? 0 : Math.Round(part * 100 / whole, 2);
 
@@ -73,7 +71,7 @@ public partial class PosStore
             Taxes = sales.SelectMany(r => r.Lines.Select(l => (Record: r, Line: l))).GroupBy(x => (x.Line.Item.GstType, x.Line.Item.TaxRate)).Select(g => new SalesTaxBreakdownDto
             {
                 GstType = g.Key.GstType, TaxRate = g.Key.TaxRate, LineCount = g.Count(), TaxAmount = g.Sum(x => x.Line.Item.TaxAmount),
-                TaxableAmount = g.Sum(x => Taxable(x.Line, x.Record))
+                TaxableAmount = g.Sum(x => x.Line.Item.LineTotal)
             }).OrderBy(t => t.TaxRate).ToList(),
             TopItems = records.SelectMany(r => r.Lines.Select(l => (Record: r, Line: l))).GroupBy(x => (x.Line.ProductId, x.Line.ProductVariantId)).Select(g =>
             {

@@ -11,8 +11,8 @@ public static class PrintJobEndpoints
         var jobs = app.MapGroup("api/print-jobs");
         jobs.MapPost("", (PrintJobRequestDto request, HttpContext http, PosStore store) => store.QueuePrintJob(http.CurrentUser(), request));
         jobs.MapPost("bridge-status", (PrintBridgeStatusDto status, HttpContext http, PosStore store) => store.ReportBridgeStatus(http.CurrentUser(), status));
-        jobs.MapPost("claim", (int outletId, int? take, PrintJobClaimRequestDto request, HttpContext http, PosStore store)
-            => store.ClaimPrintJobs(http.CurrentUser(), outletId, take ?? 10, request.BridgeName));
+        jobs.MapPost("claim", (string? outletId, int? take, PrintJobClaimRequestDto request, HttpContext http, PosStore store)
+            => store.ClaimPrintJobs(http.CurrentUser(), int.TryParse(outletId, out var id) ? id : null, take ?? 10, request.BridgeName));
         jobs.MapPost("{id:int}/printed", (int id, HttpContext http, PosStore store) => store.SetPrintJobStatus(http.CurrentUser(), id, "Printed"));
         jobs.MapPost("{id:int}/failed", (int id, HttpContext http, PosStore store) => store.SetPrintJobStatus(http.CurrentUser(), id, "Failed"));
     }

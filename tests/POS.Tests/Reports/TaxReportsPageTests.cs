@@ -5,6 +5,7 @@ using MudBlazor;
 using POS.Shared.Components.Pages;
 using POS.Shared.Components.Shared;
 using POS.Shared.Dtos;
+using POS.Shared.Enums;
 using POS.Shared.Services;
 
 namespace POS.Tests.Reports;
@@ -42,6 +43,22 @@ public class TaxReportsPageTests : ReportsPageTest
         await ClickAsync(cut, ".tax-action-buttons button", "Apply");
         Assert.StartsWith("Taxable Sales ₹0.00 0 invoice(s) | Output GST ₹0.00", TextOf(cut, Kpis));
         Assert.Contains("Taxable Purchases ₹0.00 0 completed GRN(s)", TextOf(cut, Kpis));
+    }
+
+    [Fact]
+    public async Task A_tax_inclusive_bill_counts_its_taxable_value_net_of_its_gst()
+    {
+        await SellAsync();
+        var bill = await Service<InvoicesApiClient>().CreateAsync(new CreateInvoiceDto
+        {
+            OutletId = OutletId, Payments = [new CreateInvoicePaymentDto { Amount = 328, Method = PaymentMethod.Cash }],
+            Items = [new() { ProductId = Paneer.Id, Quantity = 1, UnitPrice = 210 }, new() { ProductId = Coffee.Id, Quantity = 1, UnitPrice = 118 }]
+        });
+        Assert.Equal(328, bill.Data!.GrandTotal);
+        RenderProviders();
+        var cut = Render<TaxReportsPage>();
+
+        cut.WaitForAssertion(() => Assert.StartsWith("Taxable Sales ₹1,300.00 3 invoice(s) | Output GST ₹130.00", TextOf(cut, Kpis)));
     }
 
     [Fact]
