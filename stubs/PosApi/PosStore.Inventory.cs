@@ -61,7 +61,7 @@ public partial class PosStore
         => Scoped(Products, user).SelectMany(p => StockUnits(p).Select(v => new InventoryProductDto
             {
                 ProductId = p.Id, ProductVariantId = v?.Id, DisplayName = DisplayName(p, v), CategoryName = p.CategoryName,
-                HsnCode = p.HsnCode, TaxRate = p.TaxRate, GstType = p.GstType, TrackStock = v?.TrackStock ?? p.TrackStock,
+                HsnCode = p.HsnCode, TaxRate = p.TaxRate, CessRate = p.CessRate, GstType = p.GstType, TrackStock = v?.TrackStock ?? p.TrackStock,
                 Quantity = v?.StockQuantity ?? p.StockQuantity, ReorderLevel = v?.ReorderLevel ?? p.ReorderLevel, IsActive = p.IsActive && (v?.IsActive ?? true)
             }))
             .OrderBy(row => row.DisplayName);
@@ -121,6 +121,7 @@ public partial class PosStore
         var (product, variant) = CatalogItem(user, request.ProductId, request.ProductVariantId);
         if (variant is null) product.IsActive = request.IsActive;
         else variant.IsActive = request.IsActive;
+        if (request.IsActive) product.IsActive = true;
         Audit(user, product, variant, request.IsActive ? "Made available" : "Made unavailable", string.Empty);
     }
 

@@ -21,6 +21,7 @@ namespace POS.Shared.Dtos
         public string CategoryName { get; set; } = string.Empty;
         public string HsnCode { get; set; } = string.Empty;
         public decimal TaxRate { get; set; }
+        public decimal CessRate { get; set; }
         public string GstType { get; set; } = string.Empty;
         public bool TrackStock { get; set; }
         public int Quantity { get; set; }

@@ -12,14 +12,15 @@ public class InventoryPageTests : PosPageTest
     private int _categoryId;
     private IRenderedComponent<MudPopoverProvider> _popovers = null!;
 
-    private async Task<ProductDto> AddProductAsync(string name, int stock, int reorderLevel, string hsnCode = "")
+    private async Task<ProductDto> AddProductAsync(string name, int stock, int reorderLevel, string hsnCode = "", params string[] variants)
     {
         if (_categoryId == 0)
             _categoryId = (await Service<CategoriesApiClient>().SaveAndReturnAsync(new CategoryUpsertDto { Name = "Grocery", IsActive = true })).Id;
         var saved = await Service<ProductsApiClient>().SaveAndReturnAsync(new ProductUpsertDto
         {
             Name = name, CategoryId = _categoryId, PurchasePrice = 80, SellingPrice = 100, TrackStock = true,
-            StockQuantity = stock, ReorderLevel = reorderLevel, HsnCode = hsnCode, IsActive = true
+            StockQuantity = stock, ReorderLevel = reorderLevel, HsnCode = hsnCode, IsActive = true,
+            Variants = [.. variants.Select(variant => new ProductVariantUpsertDto { Name = variant, TrackStock = true })]
         });
         return saved.Data!;
     }
@@ -114,6 +115,20 @@ public class InventoryPageTests : PosPageTest
     }
 
     [Fact]
+    public async Task Making_a_variant_available_switches_its_product_on_too()
+    {
+        await SignInAsync();
+        var sugar = await AddProductAsync("Sugar", 0, 4, "", "1 kg");
+        await Service<InventoryApiClient>().SetAvailabilityAsync(new InventoryAvailabilityDto { ProductId = sugar.Id, IsActive = false });
+        var cut = RenderPage();
+
+        await OpenTabAsync(cut, "Stock", "inventory-stock");
+        await PressInRowAsync(cut, "inventory-stock", "Sugar - 1 kg", "Make available");
+
+        cut.WaitForAssertion(() => Assert.Contains("Make unavailable", Row(cut, "inventory-stock", "Sugar - 1 kg").TextContent));
+    }
+
+    [Fact]
     public async Task An_adjustment_moves_the_stock_and_the_ledger()
     {
         await SignInAsync();
@@ -183,6 +198,22 @@ public class InventoryPageTests : PosPageTest
         cut.WaitForAssertion(() => Assert.Contains("No items match", cut.Find(".inventory-hsn").TextContent));
         var mapped = await ItemAsync(oil.Id);
         Assert.Equal(("1512", 5m), (mapped.HsnCode, mapped.TaxRate));
+    }
+
+    [Fact]
+    public async Task Saving_only_an_hsn_code_keeps_the_cess()
+    {
+        await SignInAsync();
+        var oil = await AddProductAsync("Sunflower Oil", 3, 10);
+        await Service<InventoryApiClient>().MapTaxAsync(new InventoryTaxMappingDto { ProductId = oil.Id, TaxRate = 5, CessRate = 2 });
+        var cut = RenderPage();
+
+        await OpenTabAsync(cut, "HSN", "inventory-hsn");
+        await TypeAsync(cut, () => Row(cut, "inventory-hsn", "Sunflower Oil").QuerySelector(".hsn-code input")!, "1512");
+        await PressInRowAsync(cut, "inventory-hsn", "Sunflower Oil", "Save");
+        await OpenTabAsync(cut, "Audit", "inventory-audit");
+
+        cut.WaitForAssertion(() => Assert.Contains("-> HSN 1512, CGST + SGST 5% + cess 2%", Rows(cut, "inventory-audit")[0]));
     }
 
     [Fact]

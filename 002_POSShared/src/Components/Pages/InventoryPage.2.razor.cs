@@ -93,6 +93,7 @@ public partial class InventoryPage : ComponentBase
                 ProductId = item.ProductId,
                 HsnCode = item.HsnCode,
                 TaxRate = item.TaxRate,
+                CessRate = item.CessRate,
                 GstType = item.GstType
             };
         }
@@ -206,6 +207,7 @@ public partial class InventoryPage : ComponentBase
         await LoadPageAsync();
         await LoadLedgerAsync();
         if (_ageing is not null) await LoadAgeingAsync();
+        if (_valuation is not null) await LoadReportsAsync();
     }
 
     private async Task SelectAdjustmentItemAsync(string key)
