@@ -18,6 +18,7 @@ public partial class PosStore
         return new CustomerDto
         {
             Id = customer.Id, Name = customer.Name, PhoneNumber = customer.PhoneNumber, Email = customer.Email, Address = customer.Address,
+            Gstin = customer.Gstin, LegalName = customer.LegalName, PlaceOfSupply = customer.PlaceOfSupply,
             DateOfBirth = customer.DateOfBirth, AnniversaryDate = customer.AnniversaryDate, IsActive = customer.IsActive,
             InvoiceCount = invoices.Count(i => !i.IsSalesReturn), TotalSpend = spend, LoyaltyPoints = (int)Math.Max(0, Math.Floor(spend / 100)),
             LastPurchaseAt = invoices.Where(i => !i.IsSalesReturn).Select(i => (DateTime?)i.InvoiceDate).Max()

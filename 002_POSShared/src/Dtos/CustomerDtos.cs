@@ -7,6 +7,9 @@ public class CustomerDto
     public string? PhoneNumber { get; set; }
     public string? Email { get; set; }
     public string Address { get; set; } = string.Empty;
+    public string Gstin { get; set; } = string.Empty;
+    public string LegalName { get; set; } = string.Empty;
+    public string PlaceOfSupply { get; set; } = string.Empty;
     public DateTime? DateOfBirth { get; set; }
     public DateTime? AnniversaryDate { get; set; }
     public bool IsActive { get; set; } = true;

@@ -60,6 +60,22 @@ public class CustomersPageTests : CatalogPageTest
     }
 
     [Fact]
+    public async Task Editing_only_the_phone_keeps_the_GST_details()
+    {
+        await SignInAsync();
+        await SaveAsync(new() { Name = "Acme Foods", Gstin = "29AAACA1234A1Z5", LegalName = "Acme Foods Pvt Ltd", PlaceOfSupply = "Maharashtra" });
+        var cut = RenderCustomersPage(1);
+
+        Row(cut, "Acme Foods").QuerySelectorAll("button")[0].Click();
+        Type(Dialogs, "Phone number", "9000044444");
+        Click(Dialogs, "Save");
+
+        cut.WaitForAssertion(() => Assert.Contains("9000044444", Row(cut, "Acme Foods").TextContent));
+        var stored = Assert.Single(Api.Services.GetRequiredService<PosStore>().Customers);
+        Assert.Equal(("29AAACA1234A1Z5", "Acme Foods Pvt Ltd", "Maharashtra"), (stored.Gstin, stored.LegalName, stored.PlaceOfSupply));
+    }
+
+    [Fact]
     public async Task A_customer_without_invoices_is_deleted_and_one_with_invoices_cannot_be()
     {
         await SignInAsync();

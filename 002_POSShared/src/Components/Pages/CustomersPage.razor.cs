@@ -107,6 +107,9 @@ public partial class CustomersPage
             PhoneNumber = customer.PhoneNumber,
             Email = customer.Email,
             Address = customer.Address,
+            Gstin = customer.Gstin,
+            LegalName = customer.LegalName,
+            PlaceOfSupply = customer.PlaceOfSupply,
             DateOfBirth = customer.DateOfBirth,
             AnniversaryDate = customer.AnniversaryDate,
             IsActive = customer.IsActive
