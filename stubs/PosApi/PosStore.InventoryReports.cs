@@ -1,6 +1,6 @@
 // Stands in for the POS API (the real server is not in this project): inventory valuation, ageing and reorder suggestions
 // over the stock-tracked items and the stock ledger, and the retail trace of serial- or batch-tracked items (batch = the
-// GRN that last received the item; the trace is anonymous, so without a session it looks at every workspace).
+// GRN that last received the item; the trace looks at the signed-in user's workspace).
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
 
@@ -99,10 +99,10 @@ public partial class PosStore
         };
     }
 
-    public List<RetailTraceItemDto> RetailTrace(StoreUser? user, string? search, string? mode)
+    public List<RetailTraceItemDto> RetailTrace(StoreUser user, string? search, string? mode)
     {
         var text = search?.Trim() ?? string.Empty;
-        return (user is null ? Products : Scoped(Products, user))
+        return Scoped(Products, user)
             .Where(p => p.TrackingMode.Trim().Length > 0 && !p.TrackingMode.Trim().Equals("None", StringComparison.OrdinalIgnoreCase)
                         && (string.IsNullOrWhiteSpace(mode) || p.TrackingMode.Trim().Equals(mode.Trim(), StringComparison.OrdinalIgnoreCase)))
             .SelectMany(p => StockUnits(p).Select(v => (Product: p, Variant: v, Batch: LastReceipt(p.Id, v?.Id)?.Detail.GrnNumber ?? string.Empty)))

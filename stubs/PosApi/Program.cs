@@ -6,7 +6,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.AddSingleton(new PosStore(builder.Configuration.GetSection("Seed").Get<SeedOptions>() ?? new SeedOptions()));
 
 var app = builder.Build();
-string[] anonymousPrefixes = ["/api/auth/login", "/api/captain-sync", "/api/digital-menus", "/api/retail-inventory", "/api/outlet-hub"];
+string[] anonymousPrefixes = ["/api/auth/login", "/api/captain-sync", "/api/digital-menus", "/api/outlet-hub"];
 
 app.Use(async (context, next) =>
 {

@@ -29,6 +29,6 @@ public static class PurchasingEndpoints
         app.MapGet("api/inventory/ageing", (HttpContext http, PosStore store) => store.Ageing(http.CurrentUser()));
         app.MapGet("api/inventory/reorder", (HttpContext http, PosStore store) => store.ReorderReport(http.CurrentUser()));
         app.MapGet("api/retail-inventory/trace", (string? search, string? mode, HttpContext http, PosStore store)
-            => store.RetailTrace(http.SessionToken() is { Length: > 0 } token ? store.FindSession(token) : null, search, mode));
+            => store.RetailTrace(http.CurrentUser(), search, mode));
     }
 }

@@ -17,7 +17,8 @@ public static class PosWebServiceCollectionExtensions
         services.AddPosSharedServices();
         services.AddHttpClient("POS.Api", client => client.BaseAddress = apiBaseAddress)
             .AddHttpMessageHandler(() => new OutletHubRoutingHandler(apiBaseAddress));
-        services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("POS.Api"));
+        services.AddScoped(sp => new HttpClient(new SessionTokenHandler(sp.GetRequiredService<IClientAuthService>(),
+            sp.GetRequiredService<IHttpMessageHandlerFactory>().CreateHandler("POS.Api"))) { BaseAddress = apiBaseAddress });
 
         services.AddScoped<BrowserSessionAuthService>();
         services.AddScoped<IClientAuthService>(sp => sp.GetRequiredService<BrowserSessionAuthService>());

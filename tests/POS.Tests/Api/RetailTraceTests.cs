@@ -17,7 +17,9 @@ public class RetailTraceTests
             OutletId = await api.OutletIdAsync(), SupplierId = supplier.Id, Lines = [new GrnLineUpsertDto { ProductId = product.Id, Quantity = 6, UnitCost = 60 }]
         });
 
-        var trace = await new RetailInventoryApiClient(api.Http.CreateClient("POS.Api")).TraceAsync("cough", "Batch");
+        var http = api.Http.CreateClient("POS.Api");
+        http.DefaultRequestHeaders.Authorization = new("Bearer", await api.Owner.GetSessionTokenAsync());
+        var trace = await new RetailInventoryApiClient(http).TraceAsync("cough", "Batch");
 
         var item = Assert.Single(trace.Data!);
         Assert.Equal((grn.Data!.GrnNumber, 6, "In stock"), (item.BatchNumber, item.Quantity, item.Status));

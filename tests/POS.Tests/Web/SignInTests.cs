@@ -90,4 +90,17 @@ public class SignInTests : PosPageTest
 
         page.WaitForAssertion(() => Assert.EndsWith(expected, Uri));
     }
+
+    [Fact]
+    public async Task The_hosts_HttpClient_sends_the_session_so_the_retail_trace_needs_sign_in()
+    {
+        await SignInAsync();
+        var category = await Service<CategoriesApiClient>().SaveAndReturnAsync(new CategoryUpsertDto { Name = "Pharmacy" });
+        await Service<ProductsApiClient>().SaveAndReturnAsync(new ProductUpsertDto { Name = "Cough Syrup", CategoryId = category.Id, SellingPrice = 90, TrackingMode = "Batch" });
+        var trace = Service<RetailInventoryApiClient>();
+
+        Assert.Equal("Cough Syrup", Assert.Single((await trace.TraceAsync("cough")).Data!).ProductName);
+        await Service<IClientAuthService>().LogoutAsync();
+        Assert.False((await trace.TraceAsync("cough")).IsSuccess);
+    }
 }
