@@ -98,6 +98,7 @@ public partial class PosStore
         product.ProductCode = model.ProductCode;
         product.CategoryId = category.Id;
         product.CategoryName = category.Name;
+        product.OutletId = outletId ?? category.OutletId ?? product.OutletId;
         product.FoodType = model.FoodType;
         product.KitchenDepartment = model.KitchenDepartment;
         product.Uom = model.Uom;
