@@ -235,9 +235,10 @@ public class CaptainAppPageTests() : PosPageTest([new("OutletHub:Addresses:0", H
         Button(cut, "+ Takeaway").Click();
         SendKotAndPay(cut, "Veg Biryani", "Takeaway KOT sent and synced with POS.", "UPI");
 
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".captain-counter-card")));
+        Settled(cut, null);
+        Assert.Empty(cut.FindAll(".captain-counter-card"));
         Button(cut, "Running").Click();
-        Assert.Empty(TableCodes(cut));
+        cut.WaitForAssertion(() => Assert.Empty(TableCodes(cut)));
         Assert.Empty((await Service<ParkedBillsApiClient>().GetAllAsync(1)).Data!);
         Assert.Equal(2, (await Service<InvoicesApiClient>().GetAllAsync()).Data!.Count);
     }
