@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 
 internal sealed class BridgeSettings
@@ -19,6 +21,10 @@ internal sealed class BridgeSettings
     public int PrintedLedgerMaxConfirmedRecords { get; set; } = 5000;
     public int UnconfirmedLedgerWarningHours { get; set; } = 24;
 
+    // The file keeps the password encrypted for the signed-in user; a password given through the environment stays out of it.
+    private const string ProtectedPasswordPrefix = "dpapi:";
+    private string _filePassword = string.Empty;
+
     public static BridgeSettings Load(bool validateCredentials = true)
     {
         var baseDirectory = AppContext.BaseDirectory;
@@ -37,6 +43,7 @@ internal sealed class BridgeSettings
             settings = JsonSerializer.Deserialize<BridgeSettings>(File.ReadAllText(settingsPath), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new BridgeSettings();
         }
 
+        settings.Password = settings._filePassword = UnprotectPassword(settings.Password);
         settings.ApplyEnvironmentOverrides();
         if (!settings.ApiBaseUrl.EndsWith('/')) settings.ApiBaseUrl += "/";
         if (string.IsNullOrWhiteSpace(settings.BridgeName)) settings.BridgeName = Environment.MachineName + "-PrintBridge";
@@ -61,7 +68,11 @@ internal sealed class BridgeSettings
         AllowedTargets = AllowedTargets.Where(target => !string.IsNullOrWhiteSpace(target)).Select(target => target.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
 
         var settingsPath = Path.Combine(AppContext.BaseDirectory, "bridge-settings.json");
-        var json = JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true });
+        var environmentPassword = ReadEnvironment("VALDERIA_PRINTBRIDGE_PASSWORD", string.Empty);
+        if (environmentPassword.Length == 0 || Password != environmentPassword) _filePassword = Password;
+        var settingsJson = JsonSerializer.SerializeToNode(this)!;
+        settingsJson[nameof(Password)] = ProtectPassword(_filePassword);
+        var json = settingsJson.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
         File.WriteAllText(settingsPath, json, System.Text.Encoding.UTF8);
     }
 
@@ -107,6 +118,14 @@ internal sealed class BridgeSettings
         if (!string.IsNullOrWhiteSpace(allowedTargets))
             AllowedTargets = allowedTargets.Split(';', StringSplitOptions.RemoveEmptyEntries).ToList();
     }
+
+    private static string ProtectPassword(string password)
+        => password.Length == 0 ? string.Empty : ProtectedPasswordPrefix + Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+
+    private static string UnprotectPassword(string password)
+        => password.StartsWith(ProtectedPasswordPrefix, StringComparison.Ordinal)
+            ? Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password.Substring(ProtectedPasswordPrefix.Length)), null, DataProtectionScope.CurrentUser))
+            : password;
 
     private static string ReadEnvironment(string name, string fallback)
     {

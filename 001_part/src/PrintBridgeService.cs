@@ -123,7 +123,14 @@ internal sealed class PrintBridgeService
                 {
                     _lastError = ex.Message;
                     _log($"Job {job.Id} failed on '{target}': {ex.Message}");
-                    await SendAsync($"api/print-jobs/{job.Id}/failed", ex.Message, cancellationToken);
+                    try
+                    {
+                        await SendAsync($"api/print-jobs/{job.Id}/failed", ex.Message, cancellationToken);
+                    }
+                    catch (Exception reportException) when (!cancellationToken.IsCancellationRequested)
+                    {
+                        _log($"Job {job.Id} failure not reported: {reportException.Message}");
+                    }
                     continue;
                 }
                 _ledger.MarkPrinted(job, target);

@@ -38,9 +38,34 @@ public class BridgeSettingsTests
         settings.AllowedTargets = ["Counter1", " counter1 ", "Main-Kitchen"];
         settings.Save();
 
+        Assert.DoesNotContain("secret", File.ReadAllText(SettingsPath));
         var loaded = BridgeSettings.Load();
 
         Assert.Equal(("bridge", "secret", 3, false), (loaded.UserName, loaded.Password, loaded.OutletId, loaded.DryRun));
         Assert.Equal(new[] { "Counter1", "Main-Kitchen" }, loaded.AllowedTargets);
+    }
+
+    [Fact]
+    public void A_password_from_the_environment_is_not_written_to_the_settings_file()
+    {
+        File.Delete(SettingsPath);
+        var settings = BridgeSettings.Load(validateCredentials: false);
+        settings.Password = "typed";
+        settings.Save();
+        Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_PASSWORD", "from-environment");
+        try
+        {
+            var fromEnvironment = BridgeSettings.Load(validateCredentials: false);
+            fromEnvironment.DryRun = false;
+            fromEnvironment.Save();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("VALDERIA_PRINTBRIDGE_PASSWORD", null);
+        }
+
+        var loaded = BridgeSettings.Load(validateCredentials: false);
+
+        Assert.Equal(("typed", false), (loaded.Password, loaded.DryRun));
     }
 }

@@ -38,6 +38,11 @@ public class CurrencyDisplayService
             CurrencyCode = currencyCode
         }, cancellationToken);
 
+        if (!result.IsSuccess)
+        {
+            return;
+        }
+
         _settings = Normalize(result.Data?.CurrencyCode ?? currencyCode);
     }
 

@@ -308,6 +308,7 @@ public class OwnerAdminApiClient
                 $"api/owner-admin/discount-coupons/quote?bestOffer={bestOffer.ToString().ToLowerInvariant()}",
                 request,
                 cancellationToken);
+            await ApiClientHelper.EnsureSuccessOrThrowFriendlyAsync(response);
             var json = await response.Content.ReadAsStringAsync(cancellationToken);
             if (string.IsNullOrWhiteSpace(json) || string.Equals(json.Trim(), "null", System.StringComparison.OrdinalIgnoreCase))
             {

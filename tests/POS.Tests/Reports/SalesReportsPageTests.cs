@@ -40,6 +40,18 @@ public class SalesReportsPageTests : ReportsPageTest
     }
 
     [Fact]
+    public async Task Going_back_to_another_period_route_reloads_the_report_of_that_period()
+    {
+        await SellAsync();
+        var cut = RenderLoaded();
+        var monthStart = DateTime.UtcNow.Date.AddDays(1 - DateTime.UtcNow.Day);
+
+        cut.Render(parameters => parameters.Add(page => page.PeriodRoute, "month"));
+
+        cut.WaitForAssertion(() => Assert.Equal($"{monthStart:dd MMM yyyy} - {monthStart.AddMonths(1).AddDays(-1):dd MMM yyyy}", cut.Find(".sales-report-hero-total small").TextContent));
+    }
+
+    [Fact]
     public async Task Pdf_prints_and_excel_downloads_the_report()
     {
         await SellAsync();

@@ -62,7 +62,7 @@ public class TaxReportsPageTests : ReportsPageTest
     }
 
     [Fact]
-    public async Task Gstr2b_import_matches_a_grn_flags_a_tax_difference_and_a_missing_invoice()
+    public async Task Gstr2b_import_matches_a_grn_flags_a_tax_difference_and_a_missing_invoice_and_reads_item_tax_and_credit_notes()
     {
         await SellAsync();
         await CompleteGrnAsync("Fresh Dairy", "29AABCF1111K1Z2", "FD-101", Paneer, 10, 120);
@@ -81,6 +81,37 @@ public class TaxReportsPageTests : ReportsPageTest
             TextOf(cut, ".tax-compliance-workspace article:first-child .tax-readiness-grid > div")));
         Assert.Equal("Green Grocers 29AAFCG3333M1Z1 GG-55 ₹25.00 ₹0.00 Missing | Bean Co 29AAECB2222L1Z9 BC-7 ₹40.00 ₹36.00 Difference"
                      + " | Fresh Dairy 29AABCF1111K1Z2 FD-101 ₹60.00 ₹60.00 Matched", TextOf(cut, ".tax-compliance-workspace article:first-child tbody tr"));
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("""
+            {"b2b":[{"ctin":"29AABCF1111K1Z2","trdnm":"Fresh Dairy","inv":[
+              {"inum":"FD-101","idt":"05-12-2026","val":1260,"itms":[{"num":1,"itm_det":{"txval":1000,"camt":25,"samt":25}},{"num":2,"itm_det":{"txval":200,"camt":5,"samt":5}}]},
+              {"inum":"FD-102","idt":"06-12-2026","val":210,"txval":200,"camt":5,"samt":5,"items":[{"num":1,"txval":200,"camt":5,"samt":5}]}]}],
+             "cdn":[{"ctin":"29AABCF1111K1Z2","trdnm":"Fresh Dairy","nt":[
+              {"ntty":"C","nt_num":"FD-CN1","nt_dt":"07-12-2026","val":42,"itms":[{"num":1,"itm_det":{"txval":40,"camt":1,"samt":1}}]}]}]}
+            """, "gstr2a.json"));
+
+        cut.WaitForAssertion(() => Assert.Equal("Portal docs 3 ₹68.00 ITC | Matched 1 invoice + GST close | Difference 0 amount mismatch | Missing 2 not found in GRN",
+            TextOf(cut, ".tax-compliance-workspace article:first-child .tax-readiness-grid > div")));
+        Assert.Equal("Fresh Dairy 29AABCF1111K1Z2 FD-102 ₹10.00 ₹0.00 Missing | Fresh Dairy 29AABCF1111K1Z2 FD-CN1 ₹-2.00 ₹0.00 Missing"
+                     + " | Fresh Dairy 29AABCF1111K1Z2 FD-101 ₹60.00 ₹60.00 Matched", TextOf(cut, ".tax-compliance-workspace article:first-child tbody tr"));
+    }
+
+    [Fact]
+    public async Task Every_invoice_of_the_period_counts_even_past_two_hundred()
+    {
+        await SellAsync();
+        for (var i = 0; i < 198; i++)
+        {
+            await Service<InvoicesApiClient>().CreateAsync(new CreateInvoiceDto
+            {
+                OutletId = OutletId, Tax = 5, Payments = [new CreateInvoicePaymentDto { Amount = 105, Method = PaymentMethod.Cash }],
+                Items = [new() { ProductId = Paneer.Id, Quantity = 1, UnitPrice = 100 }]
+            });
+        }
+        RenderProviders();
+        var cut = Render<TaxReportsPage>();
+
+        cut.WaitForAssertion(() => Assert.StartsWith("Taxable Sales ₹20,800.00 200 invoice(s) | Output GST ₹1,092.00", TextOf(cut, Kpis)), TimeSpan.FromSeconds(60));
     }
 
     [Fact]

@@ -23,9 +23,9 @@ public class SignInTests : PosPageTest
         await Service<IClientAuthService>().LogoutAsync();
     }
 
-    private IRenderedComponent<LoginPage> RenderLogin(string userName, string secret)
+    private IRenderedComponent<LoginPage> RenderLogin(string userName, string secret, string returnUrl = "%2Fproducts%3Fsearch%3Dtea")
     {
-        Service<NavigationManager>().NavigateTo("/login?ReturnUrl=%2Fproducts%3Fsearch%3Dtea");
+        Service<NavigationManager>().NavigateTo("/login?ReturnUrl=" + returnUrl);
         var page = Render<LoginPage>();
         page.FindAll("input")[0].Change(userName);
         page.FindAll("input")[1].Change(secret);
@@ -43,6 +43,16 @@ public class SignInTests : PosPageTest
         Click(page, "Sign In");
 
         page.WaitForAssertion(() => Assert.EndsWith("/products?search=tea", Uri));
+    }
+
+    [Fact]
+    public void A_return_address_that_a_browser_reads_as_another_host_lands_on_the_dashboard()
+    {
+        var page = RenderLogin(OwnerUserName, OwnerPassword, "%2F%5Cevil.example%2Fpay");
+
+        Click(page, "Sign In");
+
+        page.WaitForAssertion(() => Assert.EndsWith("/dashboard", Uri));
     }
 
     [Fact]

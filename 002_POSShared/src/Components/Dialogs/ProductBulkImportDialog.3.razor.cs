@@ -43,11 +43,11 @@ namespace POS.Shared.Components.Dialogs
 
         private static string NormalizeFoodType(string value)
         {
-            return value.Trim() switch
+            return value.Trim().ToLowerInvariant() switch
             {
-                "Veg" => "Veg",
-                "Non Veg" or "NonVeg" => "Non Veg",
-                "Egg" or "Eggetarian" => "Eggetarian",
+                "veg" => "Veg",
+                "non veg" or "nonveg" => "Non Veg",
+                "egg" or "eggetarian" => "Eggetarian",
                 _ => "Not specified"
             };
         }

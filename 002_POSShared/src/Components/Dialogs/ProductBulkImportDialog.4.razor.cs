@@ -88,6 +88,7 @@ public partial class ProductBulkImportDialog
         if (string.IsNullOrWhiteSpace(row.HsnCode)) row.HsnCode = _defaultHsnCode;
         if (overwriteCategory)
         {
+            if (_defaultCategory is not null) row.CategoryPath = CategoryLabel(_defaultCategory);
             row.IsQuickItem = _defaultQuickItem;
             row.TrackStock = _defaultTrackStock;
         }

@@ -5,6 +5,7 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
+using System.Globalization;
 using System.Net;
 using System.Text;
 
@@ -267,9 +268,9 @@ public class PurchaseOrderDetailDialog : ComponentBase
                 Csv(line.DisplayName),
                 Csv(line.CategoryName),
                 Csv(line.Barcode),
-                line.SuggestedQuantity.ToString(),
-                line.UnitCost.ToString("0.00"),
-                line.LineTotal.ToString("0.00")));
+                line.SuggestedQuantity.ToString(CultureInfo.InvariantCulture),
+                line.UnitCost.ToString("0.00", CultureInfo.InvariantCulture),
+                line.LineTotal.ToString("0.00", CultureInfo.InvariantCulture)));
 
         return summary
             + "\r\n\r\nItems\r\n"

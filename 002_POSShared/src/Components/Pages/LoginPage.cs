@@ -2047,7 +2047,8 @@ public class LoginPage : ComponentBase
         }
 
         if (!candidate.StartsWith("/", StringComparison.Ordinal)
-            || candidate.StartsWith("//", StringComparison.Ordinal))
+            || candidate.StartsWith("//", StringComparison.Ordinal)
+            || candidate.StartsWith("/\\", StringComparison.Ordinal))
         {
             return "/dashboard";
         }

@@ -114,7 +114,9 @@ public partial class SalesReportsPage : ComponentBase
 
     protected override async Task OnParametersSetAsync()
     {
+        var period = _period;
         ApplyPeriodFromRoute();
+        if (_period != period && CanViewSalesReports(await AuthService.GetCurrentUserAsync())) await LoadAsync();
     }
 
     private async Task LoadOutletsAsync()

@@ -105,6 +105,7 @@ public partial class TaxReportsPage : ComponentBase
         var taxProfile = await OwnerAdminApiClient.GetClientTaxProfileAsync();
         _taxProfile = taxProfile.Data ?? new ClientTaxProfileDto();
         await LoadAsync();
+        _errorMessage ??= taxProfile.ErrorMessage;
     }
 
     private async Task SetThisMonthAsync()
@@ -146,7 +147,6 @@ public partial class TaxReportsPage : ComponentBase
                 var selectedInvoiceIds = (invoicesResult.Data ?? [])
                     .Where(InSelectedPeriod)
                     .OrderByDescending(invoice => invoice.InvoiceDate)
-                    .Take(200)
                     .Select(invoice => invoice.Id)
                     .ToList();
                 _invoiceDetails = await LoadInvoiceDetailsAsync(selectedInvoiceIds);
@@ -163,7 +163,7 @@ public partial class TaxReportsPage : ComponentBase
                 Status = "Completed",
                 FromDate = _fromDate,
                 ToDate = _toDate?.Date.AddDays(1).AddTicks(-1),
-                Take = 200
+                Take = int.MaxValue
             });
             if (!grnResult.IsSuccess)
             {
@@ -191,6 +191,10 @@ public partial class TaxReportsPage : ComponentBase
             {
                 details.Add(detail.Data);
             }
+            else
+            {
+                _errorMessage ??= detail.ErrorMessage;
+            }
         }
 
         return details;
@@ -205,6 +209,10 @@ public partial class TaxReportsPage : ComponentBase
             if (detail.IsSuccess && detail.Data is not null)
             {
                 details.Add(detail.Data);
+            }
+            else
+            {
+                _errorMessage ??= detail.ErrorMessage;
             }
         }
 

@@ -11,5 +11,5 @@ namespace POS.Shared.Components.Pages;
 
 public partial class TaxReportsPage : ComponentBase
 {
-    private sealed record SupplierContext(string Name, string Gstin);
+    private sealed record SupplierContext(string Name, string Gstin, string InvoiceNumber = "", int Sign = 1);
 }

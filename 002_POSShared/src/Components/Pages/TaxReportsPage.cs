@@ -5,6 +5,7 @@ using Microsoft.JSInterop;
 using MudBlazor;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
+using System.Globalization;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
@@ -99,18 +100,30 @@ public partial class TaxReportsPage : ComponentBase
         var tax = FirstDecimal(element, "iamt", "igst", "camt", "cgst", "samt", "sgst", "cess", "tax", "taxAmount");
         var total = FirstDecimal(element, "val", "invoice_value", "invoiceValue", "total");
         var rawDate = FirstString(element, "idt", "inv_dt", "invoiceDate", "invoice_date", "nt_dt");
-        var date = DateTime.TryParse(rawDate, out var parsedDate) ? parsedDate : DateTime.MinValue;
+        var date = DateTime.TryParse(rawDate, CultureInfo.GetCultureInfo("en-IN"), DateTimeStyles.None, out var parsedDate) ? parsedDate : DateTime.MinValue;
+
+        if (!string.IsNullOrWhiteSpace(invoiceNumber))
+        {
+            var sign = string.Equals(FirstString(element, "ntty", "typ"), "C", StringComparison.OrdinalIgnoreCase) ? -1 : 1;
+            activeContext = activeContext with { InvoiceNumber = invoiceNumber, Sign = sign };
+        }
 
         if (!string.IsNullOrWhiteSpace(invoiceNumber) || taxable > 0 || tax > 0)
         {
             rows.Add(new Gstr2bPortalRow(
                 activeContext.Name,
                 activeContext.Gstin,
-                invoiceNumber,
+                activeContext.InvoiceNumber,
                 date,
-                taxable,
-                tax,
-                total));
+                taxable * activeContext.Sign,
+                tax * activeContext.Sign,
+                total * activeContext.Sign));
+
+            // Item entries under a document that carries its own amounts repeat them.
+            if (taxable > 0 || tax > 0)
+            {
+                return;
+            }
         }
 
         foreach (var property in element.EnumerateObject())
