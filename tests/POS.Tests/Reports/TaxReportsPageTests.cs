@@ -135,7 +135,7 @@ public class TaxReportsPageTests : ReportsPageTest
         var html = (string)JSInterop.Invocations["posPrint.printHtml"].Single().Arguments[1]!;
         Assert.Contains("<td>FD-101</td>", html);
         Assert.EndsWith(".xls", (string)downloads[1][0]!);
-        Assert.Contains("<td>Net GST payable / credit</td><td>₹24.00</td>", (string)downloads[1][1]!);
+        Assert.Contains("<td>Net GST payable / credit</td><td>₹-300.00</td><td>₹24.00</td>", (string)downloads[1][1]!);
     }
 
     [Fact]
