@@ -28,6 +28,7 @@ namespace POS.Shared.Components.Pages
         private decimal InputTaxable => _grnDetails.Sum(grn => grn.SubTotal);
         private decimal InputTax => _grnDetails.Sum(grn => grn.TaxTotal);
         private decimal NetTaxPayable => OutputTax - CreditNoteTax - InputTax;
+        private decimal NetTaxable => OutputTaxable - CreditNoteTaxable - InputTaxable;
         private string NetPayableLabel => NetTaxPayable >= 0 ? "payable" : "input credit";
         private string NetPayableClass => NetTaxPayable >= 0 ? "payable" : "credit";
         private bool HasReportData => _invoiceDetails.Any() || _grnDetails.Any() || TaxRows.Any();
@@ -60,7 +61,7 @@ namespace POS.Shared.Components.Pages
             new("Output VAT / GST", OutputTaxable, OutputTax, OutputTax),
             new("Less sales returns", CreditNoteTaxable, CreditNoteTax, -CreditNoteTax),
             new("Input VAT / GST", InputTaxable, InputTax, -InputTax),
-            new("Net payable / credit", OutputTaxable - CreditNoteTaxable - InputTaxable, NetTaxPayable, NetTaxPayable)
+            new("Net payable / credit", NetTaxable, NetTaxPayable, NetTaxPayable)
         ];
 
         private List<Gstr2bMatchRow> Gstr2bMatches

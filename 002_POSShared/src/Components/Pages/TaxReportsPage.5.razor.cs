@@ -26,7 +26,7 @@ public partial class TaxReportsPage : ComponentBase
             $"Outward taxable supplies,{OutputTaxable:0.00},{OutputTax:0.00}",
             $"Less credit notes,{CreditNoteTaxable:0.00},{CreditNoteTax:0.00}",
             $"Eligible ITC from purchases,{InputTaxable:0.00},{InputTax:0.00}",
-            $"Net GST payable or credit,{OutputTaxable - CreditNoteTaxable - InputTaxable:0.00},{NetTaxPayable:0.00}",
+            $"Net GST payable or credit,{NetTaxable:0.00},{NetTaxPayable:0.00}",
             string.Empty,
             "GST Split",
             "Tax,Output,Input,Net"
@@ -176,7 +176,7 @@ public partial class TaxReportsPage : ComponentBase
             .Append("<tr><td>Outward taxable supplies</td><td>").Append(Html(CurrencyDisplay.Format(OutputTaxable))).Append("</td><td>").Append(Html(CurrencyDisplay.Format(OutputTax))).Append("</td></tr>")
             .Append("<tr><td>Less credit notes</td><td>").Append(Html(CurrencyDisplay.Format(CreditNoteTaxable))).Append("</td><td>").Append(Html(CurrencyDisplay.Format(CreditNoteTax))).Append("</td></tr>")
             .Append("<tr><td>Eligible ITC from purchases</td><td>").Append(Html(CurrencyDisplay.Format(InputTaxable))).Append("</td><td>").Append(Html(CurrencyDisplay.Format(InputTax))).Append("</td></tr>")
-            .Append("<tr><td>Net GST payable / credit</td><td>").Append(Html(CurrencyDisplay.Format(OutputTaxable - CreditNoteTaxable - InputTaxable))).Append("</td><td>").Append(Html(CurrencyDisplay.Format(NetTaxPayable))).Append("</td></tr>")
+            .Append("<tr><td>Net GST payable / credit</td><td>").Append(Html(CurrencyDisplay.Format(NetTaxable))).Append("</td><td>").Append(Html(CurrencyDisplay.Format(NetTaxPayable))).Append("</td></tr>")
             .Append("</tbody></table></section>");
         sb.Append("<section class=\"section\"><h2>GSTR-1 Outward Supplies</h2><table><thead><tr><th>Invoice</th><th>Date</th><th>Type</th><th>Customer GSTIN</th><th>Taxable</th><th>GST</th><th>Total</th></tr></thead><tbody>");
         foreach (var row in Gstr1Rows)
