@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
-using POS.Shared.POS_Shared.Components.Pages;
+using POS.Shared.Components.Pages;
 using POS.Shared.Services;
 
 namespace POS.Tests.Captain;
