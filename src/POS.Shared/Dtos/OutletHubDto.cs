@@ -119,7 +119,7 @@ public sealed class OutletHubStatusDto
 {
     public string HubId { get; set; } = string.Empty;
     public string HubName { get; set; } = string.Empty;
-    public string Mode { get; set; } = "Cloud";
+    public string Mode { get; set; } = OutletHubModes.Cloud;
     public bool IsPaired { get; set; }
     public bool IsLocalDatabaseReady { get; set; }
     public bool IsOperationalDataReady { get; set; }
@@ -301,7 +301,7 @@ public sealed class OutletOfflineShiftCloseOperationDto
 
 public sealed class OutletEndpointProfileDto
 {
-    public string Mode { get; set; } = "Cloud";
+    public string Mode { get; set; } = OutletHubModes.Cloud;
     public string CloudApiBaseUrl { get; set; } = string.Empty;
     public string LocalApiBaseUrl { get; set; } = string.Empty;
     public bool LocalApiHealthy { get; set; }

@@ -8,7 +8,7 @@ public sealed class CloudOnlyOutletConnectivityService : IOutletConnectivityServ
     {
         Profile = new OutletEndpointProfileDto
         {
-            Mode = "Cloud",
+            Mode = OutletHubModes.Cloud,
             CloudApiBaseUrl = EnsureTrailingSlash(cloudApiBaseAddress.ToString()),
             CloudApiHealthy = true,
             ActiveEndpointLabel = "Cloud"

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using System.Net.Http;
+using POS.Shared.Constants;
 
 namespace POS.Shared.Services;
 
@@ -33,6 +34,6 @@ public static class ServiceCollectionExtensions
         return services;
     }
 
-    internal static HttpClient CreatePosApiClient(this IHttpClientFactory factory) => factory.CreateClient("POS.Api");
+    internal static HttpClient CreatePosApiClient(this IHttpClientFactory factory) => factory.CreateClient(ApiRoutes.HttpClientName);
 
 }

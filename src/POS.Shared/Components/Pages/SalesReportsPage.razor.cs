@@ -16,8 +16,8 @@ public partial class SalesReportsPage : ComponentBase
 {
     private SalesReportDto _report = new();
     private List<OutletDto> _outlets = new();
-    private static readonly string[] Periods = ["Today", "Month", "Quarter", "Year", "Custom"];
-    private string _period = "Today";
+    private static readonly string[] Periods = [TodayPeriod, MonthPeriod, QuarterPeriod, YearPeriod, CustomPeriod];
+    private string _period = TodayPeriod;
     private const string TodayPeriod = "Today";
     private const string MonthPeriod = "Month";
     private const string QuarterPeriod = "Quarter";

@@ -33,7 +33,7 @@ public partial class TaxReportsPage : ComponentBase
     private List<Gstr2bPortalRow> _gstr2bRows = new();
     private ClientTaxProfileDto _taxProfile = new();
     private ClaimsPrincipal _currentUser = new(new ClaimsIdentity());
-    private string _activeTab = "summary";
+    private string _activeTab = SummaryTab;
 
     private sealed record TaxRow(string Label, decimal OutputAmount, decimal InputAmount)
     {
