@@ -90,7 +90,7 @@ namespace POS.Shared.Components.Dialogs
                     stack.AddComponentParameter(51, "Immediate", true);
                     stack.AddComponentParameter(34, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
                     stack.AddComponentParameter(35, "Value", Pin);
-                    stack.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, __value => Pin = __value));
+                    stack.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Pin = value));
                     stack.CloseComponent();
                 }));
                 content.CloseComponent();

@@ -58,7 +58,7 @@ namespace POS.Shared.Components.Dialogs
             {
                 stack.OpenComponent<MudStack>(67);
                 stack.AddComponentParameter(68, "Row", true);
-                stack.AddComponentParameter(69, "AlignItems", (AlignItems?)AlignItems.Center);
+                stack.AddComponentParameter(69, "AlignItems", AlignItems.Center);
                 stack.AddComponentParameter(70, "Spacing", 2);
                 stack.AddAttribute(71, "ChildContent", (RenderFragment)(row =>
                 {

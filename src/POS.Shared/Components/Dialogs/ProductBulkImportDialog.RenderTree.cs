@@ -514,9 +514,9 @@ public partial class ProductBulkImportDialog : ComponentBase
                         content.AddMarkupContent(346, "\n                                                ");
 
                         content.OpenComponent<MudChip<string>>(347);
-                        content.AddComponentParameter(348, "Color", (Color?)Color.Primary);
-                        content.AddComponentParameter(349, "Variant", (Variant?)Variant.Outlined);
-                        content.AddComponentParameter(350, "Size", (Size?)Size.Small);
+                        content.AddComponentParameter(348, "Color", Color.Primary);
+                        content.AddComponentParameter(349, "Variant", Variant.Outlined);
+                        content.AddComponentParameter(350, "Size", Size.Small);
                         content.AddAttribute(351, "ChildContent", (RenderFragment)(chip =>
                         {
                             chip.AddContent(352, $"{VariantCount(row)} variant(s)");

@@ -471,7 +471,7 @@ namespace POS.Shared.Components.Dialogs
         private Task<IEnumerable<string>> SearchKitchenDepartmentsAsync(string value, CancellationToken cancellationToken)
         {
             IEnumerable<string> suggestions = KitchenDepartmentOptions
-                .Concat(_rows.Select(row => row.KitchenDepartment).Where(department => !string.IsNullOrWhiteSpace(department)).Cast<string>())
+                .Concat(_rows.Select(row => row.KitchenDepartment).Where(department => !string.IsNullOrWhiteSpace(department)))
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .OrderBy(department => department);
 

@@ -118,7 +118,7 @@ public partial class PurchaseReturnDetailDialog
     }
 
     private string BuildTextSummary() =>
-        new[]
+        string.Join(Environment.NewLine, new[]
         {
             "Purchase Return: " + PurchaseReturn.ReturnNumber,
             "GRN: " + PurchaseReturn.GrnNumber,
@@ -126,7 +126,7 @@ public partial class PurchaseReturnDetailDialog
             "Outlet: " + PurchaseReturn.OutletName,
             $"Qty: {PurchaseReturn.Lines.Sum(line => line.QuantityReturned)}",
             "Amount: " + CurrencyDisplay.Format(PurchaseReturn.TotalAmount)
-        }.ToArray() is var lines ? string.Join(Environment.NewLine, lines) : string.Empty;
+        });
 
     private static string LineName(PurchaseReturnLineDto line) =>
         string.IsNullOrWhiteSpace(line.VariantName) ? line.ProductName : line.ProductName + " - " + line.VariantName;

@@ -1856,11 +1856,9 @@ public class LoginPage : ComponentBase
         try
         {
             await OutletConnectivity.RefreshAsync();
-            var status = await OutletConnectivity.GetHubStatusAsync();
-            _loginHubStatus = status;
+            _loginHubStatus = await OutletConnectivity.GetHubStatusAsync();
 
-            var discovered = await OutletConnectivity.DiscoverHubsAsync();
-            _discoveredHubs = discovered;
+            _discoveredHubs = await OutletConnectivity.DiscoverHubsAsync();
 
             var preferredHubId = _loginHubStatus?.HubId;
             if (!string.IsNullOrWhiteSpace(preferredHubId)

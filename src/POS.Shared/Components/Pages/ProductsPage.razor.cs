@@ -385,7 +385,7 @@ public class ProductsPage : ComponentBase
                     paper.AddComponentParameter(149, "ToStringFunc", new Func<ClientTenantDto?, string>(FormatClientLabel));
                     paper.AddComponentParameter(150, "Clearable", true);
                     paper.AddComponentParameter(151, "MinCharacters", 0);
-                    paper.AddComponentParameter(152, "MaxItems", (int?)50);
+                    paper.AddComponentParameter(152, "MaxItems", 50);
                     paper.AddComponentParameter(153, "OpenOnFocus", true);
                     paper.AddComponentParameter(154, "SelectOnActivation", true);
                     paper.AddComponentParameter(155, "ResetValueOnEmptyText", false);
@@ -408,7 +408,7 @@ public class ProductsPage : ComponentBase
                 paper.AddComponentParameter(169, "ToStringFunc", new Func<OutletDto?, string>(FormatOutletLabel));
                 paper.AddComponentParameter(170, "Clearable", false);
                 paper.AddComponentParameter(171, "MinCharacters", 0);
-                paper.AddComponentParameter(172, "MaxItems", (int?)50);
+                paper.AddComponentParameter(172, "MaxItems", 50);
                 paper.AddComponentParameter(173, "OpenOnFocus", true);
                 paper.AddComponentParameter(174, "SelectOnActivation", true);
                 paper.AddComponentParameter(175, "ResetValueOnEmptyText", false);
@@ -447,7 +447,7 @@ public class ProductsPage : ComponentBase
                     foreach (var category in ScopedCategories)
                     {
                         items.OpenComponent<MudSelectItem<int?>>(204);
-                        items.AddComponentParameter(205, "Value", (int?)category.Id);
+                        items.AddComponentParameter(205, "Value", category.Id);
                         items.AddAttribute(206, "ChildContent", (RenderFragment)(item => item.AddContent(207, CategoryDisplayName(category))));
                         items.CloseComponent();
                     }
@@ -920,15 +920,15 @@ public class ProductsPage : ComponentBase
             {
                 vm.ClientTenantId = _selectedOutlet.ClientTenantId;
             }
-            var result2 = await ProductsApiClient.SaveAndReturnAsync(vm);
-            if (!result2.IsSuccess)
+            var saveResult = await ProductsApiClient.SaveAndReturnAsync(vm);
+            if (!saveResult.IsSuccess)
             {
-                Snackbar.Add(result2.ErrorMessage ?? "Unable to save product.", Severity.Error);
+                Snackbar.Add(saveResult.ErrorMessage ?? "Unable to save product.", Severity.Error);
                 return;
             }
 
             Snackbar.Add("Product saved successfully.", Severity.Success);
-            FocusSavedProduct(result2.Data);
+            FocusSavedProduct(saveResult.Data);
             await LoadAsync();
         }
         catch (HttpRequestException)
